@@ -1,0 +1,13 @@
+using log4net;
+
+namespace GarreNex
+{
+    class LoggingManager
+    {
+        #region Fields
+
+        public static readonly ILog log = LogManager.GetLogger("RollingLogFileAppender");
+
+        #endregion
+    }
+}
