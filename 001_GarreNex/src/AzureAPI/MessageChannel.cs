@@ -1,6 +1,5 @@
 using GarreNex.Utils;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Protocol;
 using System;
 using System.Collections.Generic;

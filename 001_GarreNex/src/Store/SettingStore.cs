@@ -267,7 +267,7 @@ namespace GarreNex.Store
                     // never null. A name missing from RegistrationFieldPairValue yields the enum's
                     // default value.
                     RegistrationFieldTypeEnum regType = DataValues.RegistrationFieldPairValue.GetValueOrDefault(regField.type);
-                    if (regType == RegistrationFieldTypeEnum.Unknown)
+                    if (regType == RegistrationFieldTypeEnum.None)
                     {
                         throw new GarreNexException("type in <RegistrationFields> must be [" + String.Join(", ", DataValues.RegistrationFieldPairValue.Keys) + "] your input is " + regField.type);
                     }

@@ -29,6 +29,9 @@ namespace GarreNex.Utils
 
         private void StartTabTip()
         {
+            // Windows' own keyboard: there is none elsewhere.
+            if (!OperatingSystem.IsWindows())
+                return;
             // Only one process is started. Repeated Show calls do nothing until Close clears the
             // field.
             if (tabTipProcess != null)
@@ -63,6 +66,8 @@ namespace GarreNex.Utils
 
         public void initDefaultKeyboardOffset(OSKKeyboard oSKKeyboard)
         {
+            if (!OperatingSystem.IsWindows())
+                return;
             settingOSKKeyboard = oSKKeyboard;
             regPath = oSKKeyboard?.RegistryPath?.Trim() ?? "";
             // A null, empty or whitespace-only configured path falls back to the default key.

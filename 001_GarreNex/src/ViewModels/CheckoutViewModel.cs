@@ -128,7 +128,7 @@ namespace GarreNex.ViewModels
             {
                 // This pop-up has a button and stays open until dismissed. The message is also
                 // kept in ErrorForm, and the visitor stays selected so staff can submit again.
-                _modalPopupNavigationService = new ModalNavigationService<PopupViewModel>(_serviceProvider.GetRequiredService<ModalNavigationStore>(), () => new PopupViewModel(_serviceProvider, LanguageStore.CurrentLanguageFileElements.CheckoutButton, LanguageStore.CurrentLanguageFileElements.CheckoutPopupErrorMessage, PopupViewModel.PopupIconType.Alert, isShowButton: true, false, "Close"));
+                _modalPopupNavigationService = new ModalNavigationService<PopupViewModel>(_serviceProvider.GetRequiredService<ModalNavigationStore>(), () => new PopupViewModel(_serviceProvider, LanguageStore.CurrentLanguageFileElements.CheckoutButton, LanguageStore.CurrentLanguageFileElements.CheckoutPopupErrorMessage, PopupViewModel.PopupIconType.Alert, showReload: true, false, "Close"));
                 _modalPopupNavigationService.Navigate();
                 ErrorForm = $"* {LanguageStore.CurrentLanguageFileElements.CheckoutPopupErrorMessage}";
             }

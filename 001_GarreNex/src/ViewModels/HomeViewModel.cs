@@ -169,7 +169,7 @@ namespace GarreNex.ViewModels
                 // The register button appears only with no pre-registration list, or with a tenant
                 // list that does not replace registration. Checkout is offered only together with
                 // it.
-                if ((SettingStore.AppSettings.PreRegisterListEnum == PreRegisterListEnum.None) ||
+                if ((SettingStore.AppSettings.PreRegisterListEnum == PreRegisterListEnum.False) ||
                     (SettingStore.AppSettings.PreRegisterListEnum == PreRegisterListEnum.FromTenant && SettingStore.AppSettings.PreRegListWithoutRegistration == false))
                 {
                     registerItem = new MenuHomeSelectionItem();

@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 
 using Microsoft.Extensions.DependencyInjection;
 
-using GarreNex.Constants;
 using GarreNex.Services;
 
 namespace GarreNex.ViewModels
@@ -58,19 +57,19 @@ namespace GarreNex.ViewModels
             Loading
         }
 
-        public PopupViewModel(IServiceProvider serviceProvider, string header, string detail, PopupIconType popupIconType, bool isShowCloseButton = false, bool isCloseKillApp = false, string closeButtonText = "Close") : base(serviceProvider)
+        public PopupViewModel(IServiceProvider serviceProvider, string header, string detail, PopupIconType iconType, bool showReload = false, bool showExit = false, string continueText = "Close") : base(serviceProvider)
         {
             Header = header;
             Detail = detail;
-            CloseButtonText = closeButtonText;
+            CloseButtonText = continueText;
 
             // Both services are resolved up front, and this throws if either is not registered.
             _closeModalNavigationService = serviceProvider.GetRequiredService<CloseModalNavigationService>();
             _exitAppNavigationService = serviceProvider.GetRequiredService<ExitAppNavigationService>();
 
-            _isCloseKillApp = isCloseKillApp;
+            _isCloseKillApp = showExit;
 
-            switch (popupIconType)
+            switch (iconType)
             {
                 case PopupIconType.Checkout:
                     IconSource = "/images/popup_checkout.png";
@@ -84,7 +83,7 @@ namespace GarreNex.ViewModels
                     IsShowLoading = true;
                     break;
             }
-            IsShowCloseButton = isShowCloseButton;  
+            IsShowCloseButton = showReload;  
         }
     }
 }

@@ -327,12 +327,12 @@ namespace GarreNex.ViewModels
                 await Task.Run(() =>
                     GraphApiHelper.GetGraphStaticID(_appIdentity.CurrentAppToken, SettingStore.AppSettings.siteName,
                         SettingStore.AppSettings.listName,
-                        SettingStore.AppSettings.PreRegisterListEnum != PreRegisterListEnum.Disable,
+                        SettingStore.AppSettings.PreRegisterListEnum != PreRegisterListEnum.False,
 
-                        SettingStore.AppSettings.PreRegisterListEnum == PreRegisterListEnum.Disable
+                        SettingStore.AppSettings.PreRegisterListEnum == PreRegisterListEnum.False
                             ? null
                             : SettingStore.AppSettings.PreRegList,
-                        SettingStore.AppSettings.PreRegisterListEnum != PreRegisterListEnum.Disable &&
+                        SettingStore.AppSettings.PreRegisterListEnum != PreRegisterListEnum.False &&
                         SettingStore.AppSettings.PreRegListWithoutRegistration
                     ));
 

@@ -261,7 +261,7 @@ namespace GarreNex.ViewModels
         /// </summary>
         private async Task fetchUserID()
         {
-            if (!SettingStore.checkACSUserNeedAppToken(SettingStore.AppSettings!, checkDirLookup: false))
+            if (!SettingStore.checkACSUserNeedAppToken(SettingStore.AppSettings!, isCheckLocalDirLookup: false))
             {
                 return;
             }

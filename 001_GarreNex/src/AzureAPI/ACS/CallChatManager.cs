@@ -23,6 +23,7 @@ using Windows.Media.Core;
 using Windows.Media.Playback;
 using Windows.Media.Transcoding;
 using GarreNex.AzureAPI.Identity;
+using GarreNex.Content.HttpResponses.AuthorizationResponses;
 
 namespace GarreNex.AzureAPI.ACS
 {

@@ -1,0 +1,7 @@
+using Microsoft.UI.Xaml;
+
+namespace GarreNex;
+
+public partial class App : Application
+{
+}

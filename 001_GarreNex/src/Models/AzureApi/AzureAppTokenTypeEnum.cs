@@ -1,0 +1,20 @@
+namespace GarreNex.Models.AzureApi
+{
+    /// <summary>Which Azure app (and so which app token) the kiosk's settings need.</summary>
+    public enum AzureAppTokenTypeEnum
+    {
+        /// <summary>No app token is needed.</summary>
+        None = 0,
+        /// <summary>Registration with access to all SharePoint sites.</summary>
+        GarreNexRegFull,
+        /// <summary>Registration limited to the selected SharePoint site.</summary>
+        GarreNexRegLimitCollection,
+        /// <summary>Directory lookup in Teams, and the contacts' user ids.</summary>
+        GarreNexLookUp_ACSUser_Directory,
+        /// <summary>Only the contacts' user ids.</summary>
+        GarreNexLookUp_OnlyACSUser,
+        /// <summary>Calling only, no Graph token.</summary>
+        ACSCallingOnly_OnlyACSUser,
+        When_Communication_Service_Identity
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarreNex.Services
+{
+    public interface INavigationService
+    {
+        void Navigate();
+        void Navigate(object[] parameter);
+    }
+}
