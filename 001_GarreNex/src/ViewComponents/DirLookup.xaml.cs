@@ -4,6 +4,7 @@ using GarreNex.AzureAPI;
 using GarreNex.AzureAPI.Graph;
 using GarreNex.AzureAPI.Identity;
 using GarreNex.Models;
+using GarreNex.Models.AzureApi;
 using GarreNex.Store;
 using GarreNex.Utils;
 using Microsoft.Extensions.DependencyInjection;
