@@ -1,6 +1,6 @@
 using log4net;
 
-namespace GarreNex
+namespace GarreNex.Utils
 {
     class LoggingManager
     {

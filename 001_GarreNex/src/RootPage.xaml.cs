@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Windows.Web.WebSockets;
 using WinRT;
-using GarreNex.DependencyServices;
-using GarreNex.DependencyServices.Logging;
 using GarreNex.Models;
 using GarreNex.Store;
 using GarreNex.Utils;
@@ -14,7 +11,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using GarreNex.Views;
-using GarreNex.Controller;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Data;

@@ -1,3 +1,4 @@
+using GarreNex.ViewModels;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 
@@ -12,4 +13,6 @@ public sealed partial class Header : UserControl
     {
         InitializeComponent();
     }
+
+    public HeaderViewModel ViewModel { get; set; }
 }

@@ -103,6 +103,8 @@ namespace GarreNex.ViewModels
 
             setMediaIntro();
             createSelectionMenu();
+            // The first language was chosen before home existed, so its texts are set here once.
+            assignLangToButton();
             
             // The strong-reference messenger keeps this instance reachable until UnregisterAll
             // runs in Dispose.

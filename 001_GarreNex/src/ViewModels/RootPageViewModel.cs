@@ -64,7 +64,7 @@ namespace GarreNex.ViewModels
             CustomKeyBoardViewModel = new KeyboardViewModel(serviceProvider);
             // The strong registration keeps this instance alive until UnregisterAll in Dispose.
             StrongReferenceMessenger.Default.Register<AlertMessage>(this);
-            IsConnectedNetwork = true;
+            _isConnectedNetwork = true;
             _navigationStore = serviceProvider.GetRequiredService<NavigationStore>();
             _modalNavigationStore = serviceProvider.GetRequiredService<ModalNavigationStore>();
             _licenseStore = serviceProvider.GetRequiredService<LicenseStore>();

@@ -23,9 +23,10 @@ namespace GarreNex.AzureAPI.Graph
     public class GraphApiHelper
     {
         /// <summary>
-        /// Ends with "/" so relative paths are appended without a leading slash.
+        /// Ends with "/" so relative paths are appended without a leading slash. The environment
+        /// variable GARRENEX_GRAPH_ENDPOINT can point it elsewhere, such as a stand-in on this machine.
         /// </summary>
-        static readonly string graphAPIEndpoint = "https://graph.microsoft.com/v1.0/";
+        static readonly string graphAPIEndpoint = Environment.GetEnvironmentVariable("GARRENEX_GRAPH_ENDPOINT") ?? "https://graph.microsoft.com/v1.0/";
         /// <summary>
         /// Starts with "?", so it must be the only query string on the URL it is appended to.
         /// </summary>
