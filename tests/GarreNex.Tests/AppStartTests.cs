@@ -52,6 +52,7 @@ namespace GarreNex.Tests
 
             var registration = Assert.IsType<RegistrationViewModel>(Open(home.registerItem));
             Assert.False(registration.IsPreRegistered);
+            Assert.Equal(new[] { homeLayout, navigation.CurrentViewModel }, services.GetRequiredService<HistoryStackStore<BaseViewModel>>().Items);
             registration.GoHome();
             Assert.Same(homeLayout, navigation.CurrentViewModel);
 

@@ -101,12 +101,6 @@ namespace GarreNex.Tests
             return services;
         }
 
-        static HomeViewModel Home(IServiceProvider services)
-        {
-            services.GetRequiredService<LayoutNavigationService<HomeViewModel>>().Navigate();
-            return (HomeViewModel)((LayoutViewModel)services.GetRequiredService<NavigationStore>().CurrentViewModel).ContentViewModel;
-        }
-
         static T Open<T>(IServiceProvider services, MenuHomeSelectionItem item) where T : BaseViewModel
         {
             item.Command.Execute(null);
@@ -120,7 +114,7 @@ namespace GarreNex.Tests
         public async Task AnIncompleteOrMalformedRegistrationIsRefusedAndNothingIsAdded()
         {
             using var services = await SignedIn();
-            var registration = Open<RegistrationViewModel>(services, Home(services).registerItem);
+            var registration = Open<RegistrationViewModel>(services, GoHome(services).registerItem);
             await Until(() => registration.TextInputIsEnabled);
             RegistrationField Field(string name) => registration.RegistrationFields.Single(f => f.name == name);
             Field("FirstName").FieldValue = "Ann";
@@ -151,7 +145,7 @@ namespace GarreNex.Tests
             using var services = await SignedIn();
             try
             {
-                var home = Home(services);
+                var home = GoHome(services);
                 var registration = Open<RegistrationViewModel>(services, home.registerItem);
                 await Until(() => registration.TextInputIsEnabled);
                 RegistrationField Field(string name) => registration.RegistrationFields.Single(f => f.name == name);
@@ -200,7 +194,7 @@ namespace GarreNex.Tests
                 var calls = services.GetRequiredService<CallChatManager>();
                 await calls.createCallClient();
                 calls.CurrentAcsTeamsToken = "acs-teams-token";
-                var home = Home(services);
+                var home = GoHome(services);
                 var preRegistration = Open<RegistrationViewModel>(services, home.preRegisterItem);
                 await Until(() => preRegistration.TextInputIsEnabled);
 
@@ -240,7 +234,7 @@ namespace GarreNex.Tests
         public async Task CheckingOutListsTheVisitorsStillInAndStampsThePickedOne()
         {
             using var services = await SignedIn();
-            var home = Home(services);
+            var home = GoHome(services);
             var checkout = Open<CheckoutViewModel>(services, home.checkoutItem);
             await Until(() => checkout.TextInputIsEnabled);
 
@@ -268,7 +262,7 @@ namespace GarreNex.Tests
         public async Task AFailedCheckOutShowsTheErrorAndKeepsTheVisitor()
         {
             using var services = await SignedIn();
-            var checkout = Open<CheckoutViewModel>(services, Home(services).checkoutItem);
+            var checkout = Open<CheckoutViewModel>(services, GoHome(services).checkoutItem);
             await Until(() => checkout.TextInputIsEnabled);
             checkout.TextInput = "cleo";
             await Until(() => checkout.FilterCheckoutVisitors?.Count == 1);

@@ -27,7 +27,7 @@ namespace GarreNex.Tests
             Assert.True(condition());
         }
 
-        static HomeViewModel GoHome(IServiceProvider services)
+        internal static HomeViewModel GoHome(IServiceProvider services)
         {
             services.GetRequiredService<LayoutNavigationService<HomeViewModel>>().Navigate();
             return (HomeViewModel)((LayoutViewModel)services.GetRequiredService<NavigationStore>().CurrentViewModel).ContentViewModel;
