@@ -24,12 +24,7 @@ namespace Azure.Communication.Calling.WindowsClient
 
     public class CallTokenRefreshOptions
     {
-        public bool ProactiveRefresh { get; }
-
-        public CallTokenRefreshOptions(bool proactiveRefresh)
-        {
-            ProactiveRefresh = proactiveRefresh;
-        }
+        public CallTokenRefreshOptions(bool proactiveRefresh) { }
     }
 
     public class CallTokenCredential
@@ -70,12 +65,7 @@ namespace Azure.Communication.Calling.WindowsClient
 
     public class LocalOutgoingVideoStream : OutgoingVideoStream
     {
-        public VideoDeviceDetails Source { get; }
-
-        public LocalOutgoingVideoStream(VideoDeviceDetails videoDeviceDetails)
-        {
-            Source = videoDeviceDetails;
-        }
+        public LocalOutgoingVideoStream(VideoDeviceDetails videoDeviceDetails) { }
     }
 
     public class OutgoingAudioOptions
@@ -96,20 +86,13 @@ namespace Azure.Communication.Calling.WindowsClient
 
     public class CallAgentOptions { }
 
-    public class HangUpOptions
-    {
-        public bool ForEveryone { get; set; }
-    }
+    public class HangUpOptions { }
 
-    public abstract class CallIdentifier
-    {
-        public abstract string RawId { get; }
-    }
+    public abstract class CallIdentifier { }
 
     public class MicrosoftTeamsUserCallIdentifier : CallIdentifier
     {
         public string UserId { get; }
-        public override string RawId => "8:orgid:" + UserId;
 
         public MicrosoftTeamsUserCallIdentifier(string userId)
         {
@@ -157,7 +140,6 @@ namespace Azure.Communication.Calling.WindowsClient
     {
         private readonly List<RemoteParticipant> _remoteParticipants = new List<RemoteParticipant>();
 
-        public string Id { get; } = Guid.NewGuid().ToString();
         public CallState State { get; private set; } = CallState.None;
         public IReadOnlyList<RemoteParticipant> RemoteParticipants => _remoteParticipants.ToList();
         public OutgoingAudioStream? OutgoingAudioStream { get; }
@@ -220,12 +202,6 @@ namespace Azure.Communication.Calling.WindowsClient
             : base(callee, audio, video) { }
     }
 
-    public class Call : CommonCall
-    {
-        internal Call(RemoteParticipant callee, OutgoingAudioStream? audio, IEnumerable<OutgoingVideoStream> video)
-            : base(callee, audio, video) { }
-    }
-
     public abstract class CommonCallAgent : IDisposable
     {
         public bool IsDisposed { get; private set; }
@@ -284,14 +260,7 @@ namespace Azure.Communication.Calling.WindowsClient
 
     public class CallClient : IDisposable
     {
-        public CallClientOptions? Options { get; }
-
-        public CallClient() { }
-
-        public CallClient(CallClientOptions options)
-        {
-            Options = options;
-        }
+        public CallClient(CallClientOptions options) { }
 
         public Task<DeviceManager> GetDeviceManagerAsync() => Task.FromResult(new DeviceManager());
 

@@ -32,7 +32,6 @@ namespace Cryptlex
         public enum PermissionFlags : uint
         {
             LA_USER = 1,
-            LA_SYSTEM = 2,
         }
 
         private static string productId;
