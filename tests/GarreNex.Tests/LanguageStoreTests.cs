@@ -16,13 +16,15 @@ namespace GarreNex.Tests
             root.Element("Languages")!.Add(new XElement("Language",
                 new XElement("file", file), new XElement("code", code), new XElement("label", label)));
 
-        static void WriteLanguageFile(string file, string registerButton, string contactText, bool dropContact = false)
+        /// <summary>A copy of en.xml with new texts; a broken copy names a registration field the settings lack, after the ones it relabels.</summary>
+        static void WriteLanguageFile(string file, string text, bool breakLastField = false)
         {
             var document = XDocument.Load(Path.Combine(DataValues.ProgramDataFilePath, "en.xml"));
-            document.Root!.Element("RegisterButton")!.Value = registerButton;
-            var contact = document.Root.Element("SettingContacts")!.Element("Contact")!;
-            contact.SetAttributeValue("text", contactText);
-            if (dropContact) contact.Remove();
+            document.Root!.Element("RegisterButton")!.Value = text;
+            document.Root.Element("SettingContacts")!.Element("Contact")!.SetAttributeValue("text", text);
+            var fields = document.Root.Element("RegistrationFields")!.Elements("Field").ToList();
+            fields[0].SetAttributeValue("label", text);
+            if (breakLastField) fields[^1].SetAttributeValue("id", "99");
             document.Save(Path.Combine(DataValues.ProgramDataFilePath, file));
         }
 
@@ -34,8 +36,8 @@ namespace GarreNex.Tests
                 AddLanguage(r, "de.xml", "de", "Deutsch");
                 AddLanguage(r, "broken.xml", "xx", "Broken");
             });
-            WriteLanguageFile("de.xml", "Anmelden", "Empfang anrufen");
-            WriteLanguageFile("broken.xml", "Broken", "Broken", dropContact: true);
+            WriteLanguageFile("de.xml", "Anmelden");
+            WriteLanguageFile("broken.xml", "Broken", breakLastField: true);
             var languages = new LanguageStore(settings);
             string? selected = null, error = null;
             languages.NewLanguageSelected += label => selected = label;
@@ -46,13 +48,16 @@ namespace GarreNex.Tests
             languages.ChangeLanguage(settings.AppSettings.Languages[1]);
             Assert.Equal("Deutsch", selected);
             Assert.Equal("Anmelden", languages.CurrentLanguageFileElements.RegisterButton);
-            Assert.Equal("Empfang anrufen", settings.AppSettings.SettingContacts[0].textButton);
-            Assert.Equal("First name", settings.AppSettings.RegistrationFields.Single(f => f.name == "FirstName").Label);
+            Assert.Equal("Anmelden", settings.AppSettings.SettingContacts[0].textButton);
+            Assert.Equal("Anmelden", settings.AppSettings.RegistrationFields.Single(f => f.name == "FirstName").Label);
 
+            // A refused file leaves none of its texts behind.
             languages.ChangeLanguage(settings.AppSettings.Languages[2]);
-            Assert.Contains("<SettingContacts> length in language file (broken.xml)", error);
+            Assert.Contains("<RegistrationFields> id value in language file (broken.xml)", error);
             Assert.Equal("de", languages.CurrentLanguage.code);
             Assert.Equal("Anmelden", languages.CurrentLanguageFileElements.RegisterButton);
+            Assert.Equal("Anmelden", settings.AppSettings.SettingContacts[0].textButton);
+            Assert.Equal("Anmelden", settings.AppSettings.RegistrationFields.Single(f => f.name == "FirstName").Label);
         }
 
         [Fact]

@@ -83,7 +83,6 @@ namespace GarreNex.Store
                     error = "<SettingContacts> index value in language file does not match <Contacts> index value in settings file";
                     return false;
                 }
-                item.textButton = newContact.text;
             }
 
             if (_settingStore.AppSettings.ShowRegistration)
@@ -108,10 +107,16 @@ namespace GarreNex.Store
                         error = "<RegistrationFields> id value in language file (" + value.file + ") does not match <RegistrationFields> id value in settings file";
                         return false;
                     }
-                    item.Label = newField.label;
                 }
                
             }
+
+            // Texts are written only once the whole file is accepted.
+            foreach (var item in _settingStore.AppSettings.SettingContacts)
+                item.textButton = newContacts.First(xx => xx.index.Trim() == item.index).text;
+            if (_settingStore.AppSettings.ShowRegistration)
+                foreach (var item in _settingStore.AppSettings.RegistrationFields)
+                    item.Label = newDoc.RegistrationFieldsInLangFile.First(xx => xx.id.Trim() == item.id).label;
 
             newDoc.code = value.code;
             CurrentLanguageFileElements = newDoc;
