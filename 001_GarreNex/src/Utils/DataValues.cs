@@ -24,13 +24,17 @@ namespace GarreNex.Utils
         public static readonly string logFoldername = "logs";
         public static readonly string cacheMsal = "cache";
         public static readonly string LocalDirLookUpFileName = "localDirectory.xml";
-        public static readonly string exchangeTokenRestUrl = "https://backend.example/api/acsToken";
+        /// <summary>
+        /// The backend's addresses. GARRENEX_TOKEN_EXCHANGE_URL, GARRENEX_MQTT_HOST and GARRENEX_MQTT_PORT
+        /// can point them elsewhere, such as a stand-in on this machine.
+        /// </summary>
+        public static readonly string exchangeTokenRestUrl = Environment.GetEnvironmentVariable("GARRENEX_TOKEN_EXCHANGE_URL") ?? "https://backend.example/api/acsToken";
         public static readonly string chatSubscriptionWebhook =  "https://backend.example/api/ChatNotification";
-        public static readonly string mqttHostname = "mqtt-broker.example";
+        public static readonly string mqttHostname = Environment.GetEnvironmentVariable("GARRENEX_MQTT_HOST") ?? "mqtt-broker.example";
         /// <summary>
         /// 8883 is the standard port for MQTT over TLS.
         /// </summary>
-        public static readonly short mqttPort = 8883;
+        public static readonly short mqttPort = short.TryParse(Environment.GetEnvironmentVariable("GARRENEX_MQTT_PORT"), out short port) ? port : (short)8883;
 
         public static readonly string cliendID_App_fullPerm_AllSites = "<CLIENT_ID_APP_FULLPERM_ALLSITES>";
         public static readonly string cliendID_App_dirLookUp = "<CLIENT_ID_APP_DIRLOOKUP>";

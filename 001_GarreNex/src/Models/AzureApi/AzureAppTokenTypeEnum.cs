@@ -5,6 +5,8 @@ namespace GarreNex.Models.AzureApi
     {
         /// <summary>No app token is needed.</summary>
         None = 0,
+        /// <summary>Calling only, no Graph token: the same value as None.</summary>
+        ACSCallingOnly_OnlyACSUser = None,
         /// <summary>Registration with access to all SharePoint sites.</summary>
         GarreNexRegFull,
         /// <summary>Registration limited to the selected SharePoint site.</summary>
@@ -13,8 +15,6 @@ namespace GarreNex.Models.AzureApi
         GarreNexLookUp_ACSUser_Directory,
         /// <summary>Only the contacts' user ids.</summary>
         GarreNexLookUp_OnlyACSUser,
-        /// <summary>Calling only, no Graph token.</summary>
-        ACSCallingOnly_OnlyACSUser,
         When_Communication_Service_Identity
     }
 }
