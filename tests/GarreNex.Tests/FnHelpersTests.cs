@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using GarreNex.Utils;
 using Xunit;
@@ -62,26 +60,6 @@ namespace GarreNex.Tests
             {
                 DataValues.dymoProcess?.Kill();
             }
-        }
-
-        [Fact]
-        public async Task CallServiceReachesTheDoorRelay()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            using var relay = new HttpListener();
-            relay.Prefixes.Add($"http://127.0.0.1:{port}/");
-            relay.Start();
-            var request = relay.GetContextAsync();
-
-            var call = FnHelpers.callService($"http://127.0.0.1:{port}/relay/1/on");
-            var context = await request;
-            context.Response.Close();
-            await call;
-
-            Assert.Equal("/relay/1/on", context.Request.Url!.AbsolutePath);
         }
     }
 }

@@ -78,11 +78,11 @@ namespace GarreNex.Tests
             return (services, GoHome(services), manager);
         }
 
-        static TeamsCall? CallTo(CallChatManager manager, string userId) =>
+        internal static TeamsCall? CallTo(CallChatManager manager, string userId) =>
             manager.directCallAgentGroup?.DirectCallAgent?.Calls
                 .SingleOrDefault(c => ((MicrosoftTeamsUserCallIdentifier)c.RemoteParticipants[0].Identifier).UserId == userId);
 
-        static void ClickReception(HomeViewModel home)
+        internal static void ClickReception(HomeViewModel home)
         {
             var reception = (MenuHomeSelectionItem<RootVideoContact>)home.HomeSelectionItems.Last();
             reception.Command.Execute(reception.Parameter);
