@@ -36,8 +36,8 @@ public partial class App : Application
         services.AddSingleton(sp => new HistoryStackStore<BaseViewModel>(HistoryCapacity));
         services.AddSingleton(sp => new LicenseStore(settings.logincredentials.username, settings.licenseKey,
             DataValues.cryptlex_productID, Path.Combine(AppContext.BaseDirectory, "product.dat")));
-        // Only the token types that fetch a Graph app token have an AppIdentity.
-        if (settings.AzureAppTokenTypeEnum != AzureAppTokenTypeEnum.None && settings.AzureAppTokenTypeEnum != AzureAppTokenTypeEnum.ACSCallingOnly_OnlyACSUser)
+        // Only the token types that fetch a Graph app token have an AppIdentity (ACSCallingOnly_OnlyACSUser is None).
+        if (settings.AzureAppTokenTypeEnum != AzureAppTokenTypeEnum.None)
         {
             services.AddSingleton(sp => new AppIdentity(settings.tenant, settings.AzureAppTokenTypeEnum));
         }

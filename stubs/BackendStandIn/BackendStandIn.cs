@@ -23,7 +23,7 @@ using MQTTnet.Server;
 
 namespace BackendStandIn
 {
-    public sealed class TokenExchangeServer : IDisposable
+    public sealed class TokenExchangeServer
     {
         private readonly HttpListener _listener = new HttpListener();
 
@@ -83,11 +83,9 @@ namespace BackendStandIn
                 teamsAccessToken = new { token = teamsToken, expiresOn },
             }));
         }
-
-        public void Dispose() => _listener.Close();
     }
 
-    public sealed class Broker : IAsyncDisposable
+    public sealed class Broker
     {
         private MqttServer? _server;
         private readonly X509Certificate2 _certificate;
@@ -134,26 +132,17 @@ namespace BackendStandIn
         /// <summary>Stops listening and drops every client, as a broker going down does.</summary>
         public async Task StopAsync()
         {
-            if (_server == null)
-                return;
-            await _server.StopAsync(new MqttServerStopOptions());
+            await _server!.StopAsync(new MqttServerStopOptions());
             _server.Dispose();
             _server = null;
         }
 
         /// <summary>The ids of the clients connected now.</summary>
-        public async Task<string[]> ClientIdsAsync()
-        {
-            if (_server == null)
-                return Array.Empty<string>();
-            return (await _server.GetClientsAsync()).Select(c => c.Id).ToArray();
-        }
+        public async Task<string[]> ClientIdsAsync() => (await _server!.GetClientsAsync()).Select(c => c.Id).ToArray();
 
         /// <summary>Publishes a message to the topic's subscribers, as the backend does.</summary>
         public Task PublishAsync(string topic, string payload) =>
             _server!.InjectApplicationMessage(new InjectedMqttApplicationMessage(
                 new MqttApplicationMessageBuilder().WithTopic(topic).WithPayload(payload).Build()) { SenderClientId = "backend" });
-
-        public async ValueTask DisposeAsync() => await StopAsync();
     }
 }

@@ -23,7 +23,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GraphStandIn
 {
-    public sealed class GraphServer : IDisposable
+    public sealed class GraphServer
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
@@ -310,12 +310,6 @@ namespace GraphStandIn
                 default:
                     throw new FormatException("Unsupported filter operator: " + parts[1]);
             }
-        }
-
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
         }
     }
 }
