@@ -380,7 +380,7 @@ namespace GarreNex
                     // Only addresses starting with "sip:" in any case are listed.
                     if (contactWrapper.SipAddress.ToLower().StartsWith("sip:"))
                     {
-                        contactWrapper.SipAddress.Replace("sip:", "");
+                        contactWrapper.SipAddress = contactWrapper.SipAddress.Replace("sip:", "");
                         thisParent.Contacts.Add(contactWrapper);
                     }
                 }
@@ -416,7 +416,7 @@ namespace GarreNex
                     ContactWrapper contactWrapper = new ContactWrapper(contact);
                     if (contactWrapper.SipAddress.ToLower().StartsWith("sip:"))
                     {
-                        contactWrapper.SipAddress.Replace("sip:", "");
+                        contactWrapper.SipAddress = contactWrapper.SipAddress.Replace("sip:", "");
                         thisParent.Contacts.Add(contactWrapper);
                     }
                 }

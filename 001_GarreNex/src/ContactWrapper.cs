@@ -121,6 +121,7 @@ namespace GarreNex
                     {
                         BitmapImage bitmapImage = new BitmapImage();
                         bitmapImage.BeginInit();
+                        bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                         bitmapImage.StreamSource = stream;
                         bitmapImage.EndInit();
                         photo.Source = bitmapImage;
@@ -146,7 +147,7 @@ namespace GarreNex
                 this.Activity = setContactItemString(ContactInformationType.Activity);
             }
 
-            else if (e.ChangedContactInformation.Contains(ContactInformationType.Photo))
+            if (e.ChangedContactInformation.Contains(ContactInformationType.Photo))
             {
                 if (System.Windows.Application.Current.Dispatcher.CheckAccess() == true)
                 {

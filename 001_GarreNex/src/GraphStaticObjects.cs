@@ -77,7 +77,7 @@ namespace GarreNex
             {
                 GraphGroup gg2 = await GraphAPIHelper.MakeGetRequestAsync<GraphGroup>(_token, nextLink, true);
                 gg.AddRange(gg2.value);
-                LoggingManager.log.Debug(string.Format("group page {0}, count = ", pageI++) + gg2.value.Count);
+                LoggingManager.log.Debug(string.Format("group page {0}, count = ", ++pageI) + gg2.value.Count);
                 nextLink = gg2.nextLink;
             }
             foreach(RootValue x in gg.OrderBy(i => i.displayName))

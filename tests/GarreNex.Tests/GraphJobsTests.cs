@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -277,6 +278,30 @@ namespace GarreNex.Tests
             Assert.Same(cleo, checkout.SelectedVisitor);
             var popup = Assert.IsType<PopupViewModel>(services.GetRequiredService<ModalNavigationStore>().CurrentModalViewModel);
             Assert.True(popup.IsShowCloseButton);
+        }
+
+        [Fact]
+        public async Task TheVisitorListsAreFetchedWhateverTheMachinesCulture()
+        {
+            using var services = await SignedIn();
+            var culture = CultureInfo.CurrentCulture;
+            // A Thai machine writes dates in the Buddhist era, with its own names for AM and PM.
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                var preRegistration = Open<RegistrationViewModel>(services, GoHome(services).preRegisterItem);
+                await Until(() => preRegistration.TextInputIsEnabled);
+                preRegistration.PreRegTextInput = "fox";
+                await Until(() => preRegistration.FilterGraphPreRegVisitors?.Count == 1);
+                var checkout = Open<CheckoutViewModel>(services, GoHome(services).checkoutItem);
+                await Until(() => checkout.TextInputIsEnabled);
+                checkout.TextInput = "ann";
+                await Until(() => checkout.FilterCheckoutVisitors?.Count == 1);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]

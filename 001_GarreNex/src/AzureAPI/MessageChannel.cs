@@ -144,10 +144,10 @@ namespace GarreNex.AzureAPI
         {
             UpdateMqttStatusAction?.Invoke(false, _constError + arg.Exception?.Message);
 
-            // Waits 3 s before reconnecting. The IsConnected check skips the reconnect if a
-            // connection was made during the wait.
+            // Waits 3 s before reconnecting. The check skips the reconnect if a connection was
+            // made, or the channel disposed, during the wait.
             await Task.Delay(3000);
-            if (!mqttClient.IsConnected)
+            if (mqttClient != null && !mqttClient.IsConnected)
             {
                 await mqttClient.ReconnectAsync();
             }
@@ -167,14 +167,22 @@ namespace GarreNex.AzureAPI
             MqttReceivedMsgAction?.Invoke(userNameClean, receivedMsgClean);
         }
 
-        public async void Dispose()
+        public void Dispose()
         {
             // Handlers are detached before disconnecting, so the disconnect neither reports an
-            // error nor triggers a reconnect.
+            // error nor triggers a reconnect. Dispose returns once the disconnect has ended; a
+            // failed disconnect is logged and the client is disposed all the same.
             mqttClient.ConnectedAsync -= MqttClient_ConnectedAsync;
             mqttClient.ApplicationMessageReceivedAsync -= MqttClient_ApplicationMessageReceivedAsync;
             mqttClient.DisconnectedAsync -= MqttClient_DisconnectedAsync;
-            await mqttClient.DisconnectAsync();
+            try
+            {
+                mqttClient.DisconnectAsync().GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                LoggingManager.log.Error($"Could not disconnect from the Mqtt Broker: {ex.Message}");
+            }
             mqttClient.Dispose();
             mqttClient = null;
 

@@ -21,12 +21,12 @@ namespace GarreNex.Models
         /// <summary>
         /// Abbr and Image are never read from XML, and changes to them notify bound views.
         /// </summary>
-        [XmlIgnore]
+        [property: XmlIgnore]
         [ObservableProperty]
         private string _abbr;
         
         
-        [XmlIgnore]
+        [property: XmlIgnore]
         [ObservableProperty]
         private BitmapSource _image;
         

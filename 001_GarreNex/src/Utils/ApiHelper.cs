@@ -51,7 +51,7 @@ namespace GarreNex.Utils {
 
         public static async Task<T> MakeGetRequestAsync<T>(string token, string absUri, bool isResultBinary = false, Dictionary<string, string> customHeaders = null)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, absUri);
@@ -119,7 +119,7 @@ namespace GarreNex.Utils {
 
         public static async Task<T> MakePostRequestAsync<T>(string token, string absUri, string jsonBody)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 // The token goes on this call's own client defaults, so it never leaks into other
@@ -167,7 +167,7 @@ namespace GarreNex.Utils {
 
         public static async Task<T> MakePatchRequestAsync<T>(string token, string absUri, string jsonBody)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -214,7 +214,7 @@ namespace GarreNex.Utils {
 
         public static async Task<T> MakeDeleteRequestAsync<T>(string token, string absUri)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -254,7 +254,7 @@ namespace GarreNex.Utils {
         /// </summary>
         public static async Task<T> MakeFileUploadPutRequestAsync<T>(string token, string absUri, string filePath)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);

@@ -32,9 +32,9 @@ namespace GarreNex.Utils
             // Windows' own keyboard: there is none elsewhere.
             if (!OperatingSystem.IsWindows())
                 return;
-            // Only one process is started. Repeated Show calls do nothing until Close clears the
-            // field.
-            if (tabTipProcess != null)
+            // Only one process is started. Repeated Show calls do nothing while it runs, until
+            // Close clears the field or the user closes the keyboard.
+            if (tabTipProcess != null && !tabTipProcess.HasExited)
             {
                 return;
             }

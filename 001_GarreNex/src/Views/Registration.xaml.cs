@@ -68,11 +68,12 @@ namespace GarreNex.Views
             {
                 if (message.Equals("dispose", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    // Removes all three registrations. ViewModel becomes null, which the focus
-                    // handlers check for.
+                    // Removes all three registrations and the size handler. ViewModel becomes null,
+                    // which the focus handlers check for.
                     WeakReferenceMessenger.Default.Unregister<ValueChangedMessage<bool>, string>(this, weakRefMessengerTokenForWebview);
                     WeakReferenceMessenger.Default.Unregister<ValueChangedMessage<bool>, string>(this, "preReg_" + weakRefMessengerTokenForWebview);
                     WeakReferenceMessenger.Default.Unregister<string, string>(this, weakRefMessengerTokenForWebview);
+                    grdRoot.SizeChanged -= GrdRoot_SizeChanged;
                     ViewModel = null;
                 }
             });
@@ -143,8 +144,7 @@ namespace GarreNex.Views
             if (ViewModel != null)
             {
                 // While the on-screen keyboard is up the form gets half its usual height.
-                // LostFocus restores it by doubling the actual height (600 → 300 → 600), so it
-                // relies on the halved value having been applied.
+                // LostFocus gives it its full height again.
                 ViewModel.ScrollFormHeight = getScrollFormHeight() / 2;
                 ViewModel.setupIdleTask();
             }
@@ -155,7 +155,7 @@ namespace GarreNex.Views
             OnScreenKeyboard.Instance.Close();
             if (ViewModel != null)
             {
-                ViewModel.ScrollFormHeight = scrollForm.ActualHeight * 2;
+                ViewModel.ScrollFormHeight = getScrollFormHeight();
             }
         }
 

@@ -229,12 +229,13 @@ namespace GarreNex.AzureAPI.ACS
                 directCallAgentGroup.Dispose();
             }
 
-            directCallAgentGroup = new DirectCallAgentGroup(CurrentAcsTeamsToken);
+            var acsTeamsToken = CurrentAcsTeamsToken;
+            directCallAgentGroup = new DirectCallAgentGroup(acsTeamsToken);
             await directCallAgentGroup.InitCallAgent(callClient);
 
-            // Recorded only after InitCallAgent has completed, so it holds the token the live
-            // agent was built with.
-            lastValidAcsTeamsToken = CurrentAcsTeamsToken;
+            // Recorded only after InitCallAgent has completed, and it is the token the live agent
+            // was built with, even if the renewal loop has replaced it meanwhile.
+            lastValidAcsTeamsToken = acsTeamsToken;
         }
 
         //
@@ -279,7 +280,16 @@ namespace GarreNex.AzureAPI.ACS
                     // The confirmation goes to every accepted sender, whether or not a command
                     // matched.
                     if (_confirmReceivedText != null)
-                        await sendMessageAsync(fromUserID, _confirmReceivedText).ConfigureAwait(false);
+                    {
+                        try
+                        {
+                            await sendMessageAsync(fromUserID, _confirmReceivedText).ConfigureAwait(false);
+                        }
+                        catch (Exception ex)
+                        {
+                            LoggingManager.log.Error($"Could not send the confirmation to {fromUserID}: {ex.Message}");
+                        }
+                    }
 
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -328,7 +329,7 @@ namespace GarreNex.AzureAPI.Graph
 
         /// <summary>
         /// Follows nextLink page by page until it is empty and collects every page. Returns null,
-        /// not an empty list, when the first page has no users.
+        /// not an empty list, when the first page has no users or a page cannot be fetched.
         /// </summary>
         private static async Task<List<VideoContact>> ListUsersGraph(String token, String url)
         {
@@ -343,6 +344,7 @@ namespace GarreNex.AzureAPI.Graph
             while (!string.IsNullOrEmpty(nextLink))
             {
                 var nextResult = await ApiHelper.MakeGetRequestAsync<GraphUsers>(token, nextLink).ConfigureAwait(false);
+                if (nextResult == null) return null;
                 users.AddRange(nextResult.value);
                 nextLink = nextResult.nextLink;
             }
@@ -513,7 +515,8 @@ namespace GarreNex.AzureAPI.Graph
 
         /// <summary>
         /// Returns pre-registered items with AppointmentDateTime from two days ago onward. The
-        /// bound uses local time in US month/day order with a 12-hour clock and AM/PM.
+        /// bound uses local time in US month/day order with a 12-hour clock and AM/PM, whatever
+        /// the machine's culture.
         /// </summary>
         public static async Task<List<GraphItem>> GetPreRegisteredData(string token, string siteSpName, string preRegListSpName)
         {
@@ -522,7 +525,7 @@ namespace GarreNex.AzureAPI.Graph
             var preListID = _graphPreListSp.value[0].id;
             var permUrl = $"{graphAPIEndpoint}sites/{groupID}/lists/{preListID}/"
                             + "items?&expand=fields(select=id,FirstName,LastName,Company,Email,PersonToInformAboutVisit,AppointmentDateTime)"
-                            + "&filter=fields/AppointmentDateTime ge '" + DateTime.Now.AddDays(-2).ToString("MM/dd/yyyy hh:mm:ss tt") + "'";
+                            + "&filter=fields/AppointmentDateTime ge '" + DateTime.Now.AddDays(-2).ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "'";
             // This Prefer value lets SharePoint filter on columns that are not indexed. Such
             // queries may fail, and the app throws on failure.
             var graphItems = await ApiHelper.MakeGetRequestAsync<GraphItems>(token, permUrl, false, new Dictionary<string, string>{
@@ -539,7 +542,8 @@ namespace GarreNex.AzureAPI.Graph
             var nextLink = graphItems.nextLink;
             while (nextLink != null)
             {
-                var nextResult = await ApiHelper.MakeGetRequestAsync<GraphItems>(token, nextLink).ConfigureAwait(false);
+                var nextResult = await ApiHelper.MakeGetRequestAsync<GraphItems>(token, nextLink).ConfigureAwait(false)
+                    ?? throw new GarreNexException("Could not fetch pre registered visitor list. Please check log for more details");
                 filteredItems.AddRange(nextResult.value);
                 nextLink = nextResult.nextLink;
             }
@@ -558,7 +562,7 @@ namespace GarreNex.AzureAPI.Graph
             var listID = _graphListSp.value[0].id;
             var permUrl = $"{graphAPIEndpoint}sites/{groupID}/lists/{listID}/"
                             + "items?&expand=fields(select=ID,FirstName,LastName,Email,CheckInDatetime,CheckOutDateTime)"
-                            + "&filter=fields/CheckOutDateTime eq null and fields/CheckInDateTime ge '" + DateTime.Now.AddDays(-1).ToString("MM/dd/yyyy hh:mm:ss tt") + "'";
+                            + "&filter=fields/CheckOutDateTime eq null and fields/CheckInDateTime ge '" + DateTime.Now.AddDays(-1).ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "'";
             var graphItems = await ApiHelper.MakeGetRequestAsync<GraphItems>(token, permUrl, false, new Dictionary<string, string>
             {
                 { "Prefer", "allowthrottleablequeries" }
@@ -576,7 +580,8 @@ namespace GarreNex.AzureAPI.Graph
             // Paging stops only when nextLink is null.
             while (nextLink != null)
             {
-                var nextResult = await ApiHelper.MakeGetRequestAsync<GraphItems>(token, nextLink).ConfigureAwait(false);
+                var nextResult = await ApiHelper.MakeGetRequestAsync<GraphItems>(token, nextLink).ConfigureAwait(false)
+                    ?? throw new GarreNexException("Could not fetch visitor list. Please check log for more details");
                 filteredItems.AddRange(nextResult.value);
                 nextLink = nextResult.nextLink;
             }

@@ -22,9 +22,8 @@ namespace GarreNex.AzureAPI.Identity
                "https://auth.msft.communication.azure.com/Teams.ManageChats"
            };
 
-        private string[] acsScopesWithoutChat = new string[2] {
-               "https://auth.msft.communication.azure.com/Teams.ManageCalls",
-               "https://auth.msft.communication.azure.com/Teams.ManageChats"
+        private string[] acsScopesWithoutChat = new string[1] {
+               "https://auth.msft.communication.azure.com/Teams.ManageCalls"
            };
         private string[] acsScopes; 
 
@@ -127,7 +126,7 @@ namespace GarreNex.AzureAPI.Identity
                 {
                     // This rethrow is not caught by the sibling catch below. Callers see
                     // MsalException for interactive failures and GarreNexException for silent ones.
-                    throw new MsalException("Error Acquiring Token Interatively: " + ex2.Message);
+                    throw new MsalException(ex2.ErrorCode, "Error Acquiring Token Interatively: " + ex2.Message, ex2);
                 }
             }
             catch (Exception ex3)
