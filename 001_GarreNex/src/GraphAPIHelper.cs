@@ -146,12 +146,12 @@ namespace GarreNex
         #endregion Extension Method
         /// <summary>
         /// Never throws for HTTP or network errors: failures are logged and returned as default(T),
-        /// so callers must treat null as failure. A new HttpClient is created per call and not
-        /// disposed.
+        /// so callers must treat null as failure. A new HttpClient is created per call and
+        /// disposed with it.
         /// </summary>
         public static async Task<T> MakeGetRequestAsync<T>(string token, string url, bool ignoreBaseUri = false, bool isResultBinary = false, Dictionary<string, string> customHeaders = null)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 // When ignoreBaseUri is true, url must already be absolute, as for paging links.
@@ -220,7 +220,7 @@ namespace GarreNex
         /// </summary>
         public static async Task<T> MakePostRequestAsync<T>(string token, string url, string jsonBody, bool ignoreBaseUri = false)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 string permUrl = ignoreBaseUri? url : graphAPIEndpoint + url;
@@ -266,7 +266,7 @@ namespace GarreNex
         /// </summary>
         public static async Task<T> MakePatchRequestAsync<T>(string token, string url, string jsonBody, bool ignoreBaseUri = false)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 string permUrl = ignoreBaseUri ? url : graphAPIEndpoint + url;
@@ -315,7 +315,7 @@ namespace GarreNex
         /// </summary>
         public static async Task<T> MakeFileUploadPutRequestAsync<T>(string token, string url, string filePath, bool ignoreBaseUri = false)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 string permUrl = ignoreBaseUri ? url : graphAPIEndpoint + url;
@@ -459,7 +459,7 @@ namespace GarreNex
                 string url = $"sites/{siteID}/lists/{listID}/";
                 //only load items that have not been checked out and were checked in during the last day
                 var permUrl = url + @"items?&expand=fields(select=ID,FirstName,LastName,Email,CheckInDatetime,CheckOutDateTime)&filter=fields/CheckOutDateTime eq null and fields/CheckInDateTime ge '"
-                    + (DateTime.Now.AddDays(-1)).ToString("MM/dd/yyyy hh:mm:ss tt") + "'";
+                    + (DateTime.Now.AddDays(-1)).ToString("MM/dd/yyyy hh:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture) + "'";
 
 
 
@@ -606,7 +606,7 @@ namespace GarreNex
             try
             {
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 string url = graphAPIEndpoint + $"users/{user.id}" + "/photo/$value";
 
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);

@@ -74,12 +74,10 @@ namespace GarreNex.Tests
                                && root.IsEnabledButtons && root.CurrentModalViewModel == null);
         }
 
-        /// <summary>Ends the kiosk: the root page first, then the settings watcher start-up started (the app's restart cannot run here).</summary>
+        /// <summary>Ends the kiosk: the root page first, and with it the settings watcher start-up started (the app's restart cannot run here).</summary>
         static void Stop(ServiceProvider services, RootPageViewModel root)
         {
             root.Dispose();
-            var watcher = typeof(RootPageViewModel).GetField("fwSetting", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(root)!;
-            (watcher.GetType().GetField("_settingFileWatcher", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(watcher) as FileSystemWatcher)?.Dispose();
             services.Dispose();
             DataValues.dymoProcess?.Kill();
         }

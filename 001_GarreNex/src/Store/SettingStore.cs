@@ -137,7 +137,7 @@ namespace GarreNex.Store
                     File.SetAttributes(DataValues.SettingsFilePath, attrs);
                     File.Delete(DataValues.SettingsFilePath);
                     XMLManagement<AppSettings>.SaveToXML(DataValues.SettingsFilePath, appSettings);
-                    File.SetAttributes(DataValues.SettingsFilePath, attrs);
+                    File.SetAttributes(DataValues.SettingsFilePath, attrs | FileAttributes.ReadOnly);
                 }
                 else
                 {

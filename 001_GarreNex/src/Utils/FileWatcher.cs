@@ -98,5 +98,10 @@ namespace GarreNex.Utils
             }
         }
 
+        /// <summary>Stops watching the file.</summary>
+        public void Dispose()
+        {
+            _settingFileWatcher?.Dispose();
+        }
     }
 }

@@ -402,6 +402,9 @@ namespace GarreNex.ViewModels
             _navigationStore.DirLookUpFlyoutOpenExecuted -= OnDirLookUpFlyoutOpenExecuted;
             _internetAvailability.onNetworkConnectionChanged -= InternetAvailability_onNetworkConnectionChanged;
             _internetAvailability.Dispose();
+            LanguageStore.NewLanguageSelectedError -= LanguageStore_NewLanguageSelectedError;
+            _licenseStore.onLicenseCompleted -= _licenseStore_onLicenseCompleted;
+            fwSetting.Dispose();
             // Releases the strong messenger registrations made in the constructor and in the
             // default channel.
             StrongReferenceMessenger.Default.UnregisterAll(this);
