@@ -360,7 +360,7 @@ namespace GarreNex.AzureAPI.Graph
         /// </summary>
         public static async Task<List<VideoContact>> ListUsersOfADGroup(string token, string ADGroupName)
         {
-            var adGroupRes = await ApiHelper.MakeGetRequestAsync<GraphGroup>(token, graphAPIEndpoint + "groups?$filter=displayName eq '" + ADGroupName + "'").ConfigureAwait(false);
+            var adGroupRes = await ApiHelper.MakeGetRequestAsync<GraphGroup>(token, graphAPIEndpoint + "groups?$filter=displayName eq '" + ADGroupName?.Replace("'", "''") + "'").ConfigureAwait(false);
 
             // should be only one ad-gropup so use value[0]
             if (adGroupRes == null || adGroupRes.value == null || adGroupRes.value?.Count == 0)
@@ -435,7 +435,7 @@ namespace GarreNex.AzureAPI.Graph
         private static async Task<bool> setGraphStaticIDAsync(String token, String siteSpName, String listSpName, bool isPreRegListNeeded = false, string preRegListSpName = null, bool preRegListWithoutRegistration = false)
         {
             string _token = token;
-            var _sGraphGroup = await ApiHelper.MakeGetRequestAsync<GraphGroup>(_token, graphAPIEndpoint + "groups?$filter=displayName eq '" + siteSpName + "'").ConfigureAwait(false);
+            var _sGraphGroup = await ApiHelper.MakeGetRequestAsync<GraphGroup>(_token, graphAPIEndpoint + "groups?$filter=displayName eq '" + siteSpName?.Replace("'", "''") + "'").ConfigureAwait(false);
             if (_sGraphGroup == null || _sGraphGroup.value == null || _sGraphGroup.value?.Count == 0)
             {
                 LoggingManager.log.Error("No " + siteSpName + " Group");
@@ -453,7 +453,7 @@ namespace GarreNex.AzureAPI.Graph
             var siteID = _sGraphSite.id;
             if (preRegListWithoutRegistration == false)
             {
-                var getGraphListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(_token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{listSpName}'").ConfigureAwait(false);
+                var getGraphListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(_token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{listSpName?.Replace("'", "''")}'").ConfigureAwait(false);
                 if (getGraphListRetVal == null || getGraphListRetVal.value == null || getGraphListRetVal.value?.Count == 0)
                 {
                     LoggingManager.log.Error("No Registration " + listSpName + " List");
@@ -480,7 +480,7 @@ namespace GarreNex.AzureAPI.Graph
                 return true;
             }
 
-            var getGraphPreListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(_token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{preRegListSpName}'").ConfigureAwait(false);
+            var getGraphPreListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(_token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{preRegListSpName?.Replace("'", "''")}'").ConfigureAwait(false);
             if (getGraphPreListRetVal == null || getGraphPreListRetVal.value == null || getGraphPreListRetVal.value?.Count == 0)
             {
                 LoggingManager.log.Error("No Pre-Registration " + preRegListSpName + " List");
