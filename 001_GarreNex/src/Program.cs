@@ -12,27 +12,27 @@ namespace GarreNex;
 /// <summary>
 /// Custom entry point so the single-instance check runs before WinUI starts.
 /// </summary>
-class Program_No
+class Program
 {
     [STAThread]
     static async Task Main(string[] args)
     {
-        // 1. Bootstrap WinUI COM wrappers
+        // Bootstrap WinUI COM wrappers
         WinRT.ComWrappersSupport.InitializeComWrappers(null);
 
-        // 2. Single-instance redirection
+        // Single-instance redirection
         var redirect = await DecideRedirection();
 
         if (!redirect)
         {
             WinUIApp.Start(_ =>
             {
-                // 2a. Attach the DispatcherQueue synchronization context
+                // Attach the DispatcherQueue synchronization context
                 SynchronizationContext.SetSynchronizationContext(
                     new DispatcherQueueSynchronizationContext(
                         DispatcherQueue.GetForCurrentThread()));
 
-                // 2b. Instantiate and run your WinUI App
+                // Instantiate and run the WinUI App
                 new App();
             });
         }
@@ -45,7 +45,6 @@ class Program_No
     private static async Task<bool> DecideRedirection()
     {
         var args = AppInstance.GetCurrent().GetActivatedEventArgs();
-        var kind = args.Kind;
 
         // Try to find an existing instance with our app key
         var instance = AppInstance.FindOrRegisterForKey("randomKey-garrenex-winui3");
@@ -65,6 +64,5 @@ class Program_No
 
     private static void OnActivated(object sender, AppActivationArguments args)
     {
-        var kind = args.Kind;
     }
 }
