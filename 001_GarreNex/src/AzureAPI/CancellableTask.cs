@@ -71,15 +71,13 @@ namespace GarreNex.AzureAPI
                 else
                     await _taskAsyncWithParam(cancelToken, param);
             }
-            catch (TaskCanceledException ex)
+            catch (TaskCanceledException)
             {
-                log4net.ILog log = LoggingManager.log;
-                log.Debug("Task " + this._taskAlias + ": is canceled.");
+                LoggingManager.log.Debug("Task " + this._taskAlias + ": is canceled.");
             }
             catch (Exception ex)
             {
-                log4net.ILog log = LoggingManager.log;
-                log.Debug("Task " + this._taskAlias + ": " + ex.ToString());
+                LoggingManager.log.Debug("Task " + this._taskAlias + ": " + ex.ToString());
             }
         }
 

@@ -76,12 +76,12 @@ namespace GarreNex.AzureAPI
             {
                 // The broker session is keyed by this client ID, while the licence string is sent
                 // as the user name.
-                string seccionID = _userLoginEmailAddress + "-sessionx";
+                string sessionID = _userLoginEmailAddress + "-sessionx";
                 // With a clean session the broker drops subscriptions on each connect, so
                 // MqttClient_ConnectedAsync subscribes again every time.
                 var mqttClientOptions = new MqttClientOptionsBuilder()
-                    .WithTcpServer(DataValues.mqttHostname, (int)DataValues.mqttPort)
-                    .WithClientId(seccionID)
+                    .WithTcpServer(DataValues.mqttHostname, DataValues.mqttPort)
+                    .WithClientId(sessionID)
                     .WithCredentials(_cryptlexLicense, (byte[])null)
                     .WithTlsOptions(o =>
                     {
@@ -109,18 +109,13 @@ namespace GarreNex.AzureAPI
                     .WithKeepAlivePeriod(TimeSpan.FromSeconds(60.0))
                     .WithWillQualityOfServiceLevel(MqttQualityOfServiceLevel.AtMostOnce);
 
-                var mqttClientOptions1 = mqttClientOptions.Build();
-
-                await mqttClient.ConnectAsync(mqttClientOptions1);
+                await mqttClient.ConnectAsync(mqttClientOptions.Build());
             }
             catch (Exception ex)
             {
                 // Connection failures are reported, not thrown. With no subscriber they are
                 // silently dropped.
-                Action<bool, string> updateMqttStatusAction = UpdateMqttStatusAction;
-                if (updateMqttStatusAction == null)
-                    return;
-                updateMqttStatusAction(false, _constError + ex.Message);
+                UpdateMqttStatusAction?.Invoke(false, _constError + ex.Message);
             }
         }
 
@@ -131,7 +126,7 @@ namespace GarreNex.AzureAPI
             // Receives only messages for this licence: chat/<licence>/incoming.
             var mqttSubscribeOptions = await mqttClient.SubscribeAsync("chat/" +_cryptlexLicense+"/incoming", MqttQualityOfServiceLevel.AtMostOnce);
 
-            mqttSubscribeOptions.Items.ToList<MqttClientSubscribeResultItem>().ForEach(s => 
+            mqttSubscribeOptions.Items.ToList().ForEach(s => 
                     {
                         LoggingManager.log.Info("subscribed to '" + s.TopicFilter.Topic + "'");
                     });

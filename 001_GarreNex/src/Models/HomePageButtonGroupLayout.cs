@@ -37,7 +37,7 @@ public abstract class BaseHomePageButtonGroup<T> : IButtonLayoutService
     {
         var prop = this.GetType().GetProperties().FirstOrDefault(p => p.Name == buttonPropertyName);
 
-        return prop !=null ? (HomePageButtonLayout) (prop.GetValue(this) as T) : null;
+        return prop !=null ? prop.GetValue(this) as T : null;
     }
 
     /// <summary>

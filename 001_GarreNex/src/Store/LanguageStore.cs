@@ -53,9 +53,7 @@ namespace GarreNex.Store
         private bool reloadLangDoc(LanguageSettings value,out string error)
         {
             error = string.Empty;
-            string filename = "";
-
-            filename = Path.Combine(DataValues.ProgramDataFilePath, value.file);
+            string filename = Path.Combine(DataValues.ProgramDataFilePath, value.file);
 
             LanguageFileElements newDoc=null;
             try

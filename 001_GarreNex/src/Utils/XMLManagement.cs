@@ -12,13 +12,11 @@ namespace GarreNex.Utils
         /// </summary>
         public static T ReadFromXML(string iPath)
         {
-            T ValueReadData = default;
             using (var sr = new StreamReader(iPath, Encoding.UTF8))
             {
                 var serializer = new XmlSerializer(typeof(T));
-                ValueReadData = (T)serializer.Deserialize(sr);
+                return (T)serializer.Deserialize(sr);
             }
-            return ValueReadData;
         }
 
         public static void SaveToXML(string iPath, T val)

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging.Messages;
 using GarreNex.AzureAPI;
 using GarreNex.AzureAPI.Graph;
 using GarreNex.AzureAPI.Identity;
@@ -81,7 +82,7 @@ namespace GarreNex.ViewModels
         public void CheckoutSelectionChanged()
         {
             // False tells the view to close the suggestion flyout once a visitor is picked.
-            WeakReferenceMessenger.Default.Send<CommunityToolkit.Mvvm.Messaging.Messages.ValueChangedMessage<bool>, string>(new CommunityToolkit.Mvvm.Messaging.Messages.ValueChangedMessage<bool>(false), weakRefMessengerTokenForFlyout);
+            WeakReferenceMessenger.Default.Send<ValueChangedMessage<bool>, string>(new ValueChangedMessage<bool>(false), weakRefMessengerTokenForFlyout);
         }
 
         [RelayCommand]
@@ -245,7 +246,7 @@ namespace GarreNex.ViewModels
             
 
             // True tells the view to open the suggestion flyout, even when no match was found.
-            WeakReferenceMessenger.Default.Send<CommunityToolkit.Mvvm.Messaging.Messages.ValueChangedMessage<bool>, string>(new CommunityToolkit.Mvvm.Messaging.Messages.ValueChangedMessage<bool>(true), weakRefMessengerTokenForFlyout);
+            WeakReferenceMessenger.Default.Send<ValueChangedMessage<bool>, string>(new ValueChangedMessage<bool>(true), weakRefMessengerTokenForFlyout);
         }
 
         ~CheckoutViewModel()

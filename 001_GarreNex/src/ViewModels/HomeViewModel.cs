@@ -342,7 +342,7 @@ namespace GarreNex.ViewModels
         {
             base.Dispose();
             LanguageStore.NewLanguageSelected -= _languageStore_NewLanguageSelected;
-            CommunityToolkit.Mvvm.Messaging.StrongReferenceMessenger.Default.UnregisterAll(this);
+            StrongReferenceMessenger.Default.UnregisterAll(this);
         }
 
         /// <summary>

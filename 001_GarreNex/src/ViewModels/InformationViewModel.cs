@@ -15,15 +15,13 @@ namespace GarreNex.ViewModels
         [ObservableProperty]
         private Uri _webviewUri;
 
-        private Uri uriResult;
-
         public InformationViewModel(IServiceProvider serviceProvider, BackNavigationService homeNavigationService) : base(serviceProvider)
         {
             _homeNavigationService = homeNavigationService;
 
             // If the setting is missing or not an absolute URI, TryCreate fails and leaves
             // uriResult null, so WebviewUri is null.
-            Uri.TryCreate(SettingStore.AppSettings.ShowInformation, UriKind.Absolute, out uriResult);
+            Uri.TryCreate(SettingStore.AppSettings.ShowInformation, UriKind.Absolute, out var uriResult);
             WebviewUri = uriResult;
         }
 

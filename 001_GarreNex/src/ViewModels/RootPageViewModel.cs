@@ -115,8 +115,7 @@ namespace GarreNex.ViewModels
         {
             if (!isSuccess)
             {
-                var s = new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, "Error License Verification", obj, PopupViewModel.PopupIconType.Alert, showReload: true, showExit: true, "Exit"));
-                s.Navigate();
+                new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, "Error License Verification", obj, PopupViewModel.PopupIconType.Alert, showReload: true, showExit: true, "Exit")).Navigate();
             }
             else
             {
@@ -143,8 +142,7 @@ namespace GarreNex.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        var x = new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, $"{DataValues.AppName} Initialising", ex.ToString(), PopupViewModel.PopupIconType.Alert, showReload: true, showExit: false, "Close"));
-                        x.Navigate();
+                        new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, $"{DataValues.AppName} Initialising", ex.ToString(), PopupViewModel.PopupIconType.Alert, showReload: true, showExit: false, "Close")).Navigate();
                         await Task.Delay(TimeSpan.FromSeconds(5));
                     }
                 }
@@ -174,8 +172,7 @@ namespace GarreNex.ViewModels
                 // network handler, token workers, settings watcher and directory worker unstarted.
                 if (_isPrinterInitFailed)
                 {
-                    var w = new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, $"{DataValues.AppName} Initialising", "Printer initialization failed. Please check log file", PopupViewModel.PopupIconType.Alert, showReload: true, showExit: true, "Close"));
-                    w.Navigate();
+                    new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, $"{DataValues.AppName} Initialising", "Printer initialization failed. Please check log file", PopupViewModel.PopupIconType.Alert, showReload: true, showExit: true, "Close")).Navigate();
                 }
                 else
                 {
@@ -293,8 +290,7 @@ namespace GarreNex.ViewModels
         }
         private void LanguageStore_NewLanguageSelectedError(string obj)
         {
-            var s = new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, "Could not switch to this language", obj, PopupViewModel.PopupIconType.Alert, showReload: true, showExit: false, continueText: "Close"));
-            s.Navigate();
+            new ModalNavigationService<PopupViewModel>(_modalNavigationStore, () => new PopupViewModel(_serviceProvider, "Could not switch to this language", obj, PopupViewModel.PopupIconType.Alert, showReload: true, showExit: false, continueText: "Close")).Navigate();
         }
 
         /// <summary>
@@ -351,7 +347,7 @@ namespace GarreNex.ViewModels
             {
                 // Any category other than the close result is taken as an open result. Another
                 // type would throw InvalidCastException here.
-                var openMes = (AlertMessageOpenResult)(object)mCategory;
+                var openMes = (AlertMessageOpenResult)mCategory;
 
                 // While offline, only the no-internet alert is shown, so other alerts cannot
                 // replace it.

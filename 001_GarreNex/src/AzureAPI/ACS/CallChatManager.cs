@@ -29,7 +29,7 @@ namespace GarreNex.AzureAPI.ACS
 {
     public partial class CallChatManager : ObservableObject, IDisposable
     {
-        public Models.VideoContact ActiveContact { get; set; }
+        public VideoContact ActiveContact { get; set; }
         public Dictionary<string, string> remoteParticipantDictionary;
         public CallClient callClient { get; private set; }
         public DeviceManager deviceManager { get; set; }
@@ -68,7 +68,7 @@ namespace GarreNex.AzureAPI.ACS
 
         List<CancellableTask> _cancellableTasks;
 
-        private Models.AzureApi.GraphChatSubscriptionPayload _graphChatSubscriptionPayload;
+        private AzureApi.GraphChatSubscriptionPayload _graphChatSubscriptionPayload;
 
         private string _chatSubscriptionSearchFilter;
         private MessageChannel _messageChannel;
@@ -76,8 +76,8 @@ namespace GarreNex.AzureAPI.ACS
         private string _opendoorCommandReminderText;
         private bool _isCallNoChatPermission;
         
-        public CallChatManager(List<Models.OpenRelay> OpenRelays, DelegateIdentity delagateIdentity, string loginAccount, string acsConnectionString, string licenseKey, string exchangeTokenRestUrl,
-            Models.AzureApi.GraphChatSubscriptionPayload graphChatSubscriptionPayload, string ChatSubscriptionSearchFilter, MessageChannel messageChannel, string locationDescription, bool isCallNoChatPermission)
+        public CallChatManager(List<OpenRelay> OpenRelays, DelegateIdentity delagateIdentity, string loginAccount, string acsConnectionString, string licenseKey, string exchangeTokenRestUrl,
+            AzureApi.GraphChatSubscriptionPayload graphChatSubscriptionPayload, string ChatSubscriptionSearchFilter, MessageChannel messageChannel, string locationDescription, bool isCallNoChatPermission)
         {
             _cancellableTasks = new List<CancellableTask>();
             _locationDescription = locationDescription;
@@ -116,11 +116,11 @@ namespace GarreNex.AzureAPI.ACS
             // first so StartsWith is never called on null.
             if (value == null || value == DataValues.startFetching || value.StartsWith(DataValues.errorFetching))
             {
-                StrongReferenceMessenger.Default.Send(new Utils.AlertMessage(new Utils.AlertMessage.AlertMessageOpenResult(Utils.AlertMessage.AlertMessageType.NoTeamsToken, value)));
+                StrongReferenceMessenger.Default.Send(new AlertMessage(new AlertMessage.AlertMessageOpenResult(AlertMessage.AlertMessageType.NoTeamsToken, value)));
             }
             else
             {
-                StrongReferenceMessenger.Default.Send(new Utils.AlertMessage(new Utils.AlertMessage.AlertMessageCloseResult()));
+                StrongReferenceMessenger.Default.Send(new AlertMessage(new AlertMessage.AlertMessageCloseResult()));
             }
         }
 
@@ -128,11 +128,11 @@ namespace GarreNex.AzureAPI.ACS
         {
             if (value == null || value == DataValues.startFetching || value.StartsWith(DataValues.errorFetching))
             {
-                StrongReferenceMessenger.Default.Send(new Utils.AlertMessage(new Utils.AlertMessage.AlertMessageOpenResult(Utils.AlertMessage.AlertMessageType.NoChatSubscription, value)));
+                StrongReferenceMessenger.Default.Send(new AlertMessage(new AlertMessage.AlertMessageOpenResult(AlertMessage.AlertMessageType.NoChatSubscription, value)));
             }
             else
             {
-                StrongReferenceMessenger.Default.Send(new Utils.AlertMessage(new Utils.AlertMessage.AlertMessageCloseResult()));
+                StrongReferenceMessenger.Default.Send(new AlertMessage(new AlertMessage.AlertMessageCloseResult()));
             }
         }
 
@@ -142,13 +142,13 @@ namespace GarreNex.AzureAPI.ACS
 
             if (IsMqttConnected)
             {
-                StrongReferenceMessenger.Default.Send(new Utils.AlertMessage(new Utils.AlertMessage.AlertMessageCloseResult()));
+                StrongReferenceMessenger.Default.Send(new AlertMessage(new AlertMessage.AlertMessageCloseResult()));
             }
             else
             {
                 LoggingManager.log.Error(reason);
 
-                StrongReferenceMessenger.Default.Send(new Utils.AlertMessage(new Utils.AlertMessage.AlertMessageOpenResult(Utils.AlertMessage.AlertMessageType.NoMqttConnected, reason)));
+                StrongReferenceMessenger.Default.Send(new AlertMessage(new AlertMessage.AlertMessageOpenResult(AlertMessage.AlertMessageType.NoMqttConnected, reason)));
             }
         }
 
@@ -179,14 +179,12 @@ namespace GarreNex.AzureAPI.ACS
             var tags = new List<string>() { licenseKey, loginAccount.Replace("@", "-") };
 
             // Initialize optional diagnostics config
-            var diagnosticsConfigOptions = new CallDiagnosticsOptions()
+            return new CallDiagnosticsOptions()
             {
                 AppName = "HL-" + locationDescription,
                 AppVersion = $"{Assembly.GetExecutingAssembly().GetName().Version}",
                 Tags = tags,
             };
-
-            return diagnosticsConfigOptions;
         }
 
         public async Task createCallClient()

@@ -313,13 +313,12 @@ namespace GarreNex.AzureAPI.Graph
 
         public static async Task<String> GetUserIDAsync(String token, string userSipAddress)
         {
-            string accessToken = token;
             // Single quotes are doubled so they are valid inside an OData string literal, for
             // example O'Brien becomes O''Brien. Only the first matching user's id is returned, and
             // null when there is none.
             var escapedAddress = userSipAddress?.Replace("'", "''");
             var url = $"users?$select=id&$filter=userPrincipalName eq '{escapedAddress}' or mail eq '{escapedAddress}'";
-            var retVal = await ApiHelper.MakeGetRequestAsync<GraphUsers>(accessToken, graphAPIEndpoint + url).ConfigureAwait(false);
+            var retVal = await ApiHelper.MakeGetRequestAsync<GraphUsers>(token, graphAPIEndpoint + url).ConfigureAwait(false);
             if (retVal == null || retVal.value == null || retVal.value?.Count == 0)
             {
                 return null;
@@ -352,7 +351,7 @@ namespace GarreNex.AzureAPI.Graph
             return users;
         }
 
-        public static Task<List<VideoContact>> ListUsers(String token) => ListUsersGraph(token, graphAPIEndpoint + "users/" + GraphApiHelper.userURLwithSelection);
+        public static Task<List<VideoContact>> ListUsers(String token) => ListUsersGraph(token, graphAPIEndpoint + "users/" + userURLwithSelection);
         
         /// <summary>
         /// Uses the first group with that display name. Throws GarreNexException when no group
@@ -368,7 +367,7 @@ namespace GarreNex.AzureAPI.Graph
                 throw new GarreNexException("No " + ADGroupName + " Group in Azure Directory.");
             }
             var groupGraphID = adGroupRes.value[0].id;
-            var listUsersInGroupUrl = graphAPIEndpoint + "groups/" + groupGraphID + "/members/" + GraphApiHelper.userURLwithSelection;
+            var listUsersInGroupUrl = graphAPIEndpoint + "groups/" + groupGraphID + "/members/" + userURLwithSelection;
             return await ListUsersGraph(token, listUsersInGroupUrl);
         }
 
@@ -434,8 +433,7 @@ namespace GarreNex.AzureAPI.Graph
         /// </summary>
         private static async Task<bool> setGraphStaticIDAsync(String token, String siteSpName, String listSpName, bool isPreRegListNeeded = false, string preRegListSpName = null, bool preRegListWithoutRegistration = false)
         {
-            string _token = token;
-            var _sGraphGroup = await ApiHelper.MakeGetRequestAsync<GraphGroup>(_token, graphAPIEndpoint + "groups?$filter=displayName eq '" + siteSpName?.Replace("'", "''") + "'").ConfigureAwait(false);
+            var _sGraphGroup = await ApiHelper.MakeGetRequestAsync<GraphGroup>(token, graphAPIEndpoint + "groups?$filter=displayName eq '" + siteSpName?.Replace("'", "''") + "'").ConfigureAwait(false);
             if (_sGraphGroup == null || _sGraphGroup.value == null || _sGraphGroup.value?.Count == 0)
             {
                 LoggingManager.log.Error("No " + siteSpName + " Group");
@@ -443,7 +441,7 @@ namespace GarreNex.AzureAPI.Graph
             }
 
             var groupID = _sGraphGroup.value[0].id;
-            var _sGraphSite = await ApiHelper.MakeGetRequestAsync<GraphSite>(_token, graphAPIEndpoint + "groups/" + groupID + "/sites/root").ConfigureAwait(false);
+            var _sGraphSite = await ApiHelper.MakeGetRequestAsync<GraphSite>(token, graphAPIEndpoint + "groups/" + groupID + "/sites/root").ConfigureAwait(false);
             if (_sGraphSite == null)
             {
                 LoggingManager.log.Error("No root site of " + siteSpName + " Group");
@@ -453,7 +451,7 @@ namespace GarreNex.AzureAPI.Graph
             var siteID = _sGraphSite.id;
             if (preRegListWithoutRegistration == false)
             {
-                var getGraphListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(_token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{listSpName?.Replace("'", "''")}'").ConfigureAwait(false);
+                var getGraphListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{listSpName?.Replace("'", "''")}'").ConfigureAwait(false);
                 if (getGraphListRetVal == null || getGraphListRetVal.value == null || getGraphListRetVal.value?.Count == 0)
                 {
                     LoggingManager.log.Error("No Registration " + listSpName + " List");
@@ -480,7 +478,7 @@ namespace GarreNex.AzureAPI.Graph
                 return true;
             }
 
-            var getGraphPreListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(_token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{preRegListSpName?.Replace("'", "''")}'").ConfigureAwait(false);
+            var getGraphPreListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{preRegListSpName?.Replace("'", "''")}'").ConfigureAwait(false);
             if (getGraphPreListRetVal == null || getGraphPreListRetVal.value == null || getGraphPreListRetVal.value?.Count == 0)
             {
                 LoggingManager.log.Error("No Pre-Registration " + preRegListSpName + " List");

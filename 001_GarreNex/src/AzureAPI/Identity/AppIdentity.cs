@@ -111,7 +111,7 @@ namespace GarreNex.AzureAPI.Identity
 					// Sleeps until expiry and then fetches again; rounding up avoids waking just
 					// before expiry, e.g. 3599.2 s becomes 3600 s. An already expired token (sec
 					// <= 0) is refetched at once.
-					double sec = Math.Ceiling(authResult.ExpiresOn.Subtract(System.DateTimeOffset.Now).TotalSeconds);
+					double sec = Math.Ceiling(authResult.ExpiresOn.Subtract(DateTimeOffset.Now).TotalSeconds);
 					if (sec > 0)
 					{
 						await Task.Delay(TimeSpan.FromSeconds(sec), token).ConfigureAwait(continueOnCapturedContext: false);
@@ -134,7 +134,7 @@ namespace GarreNex.AzureAPI.Identity
 		{
 			try
 			{
-				authResult = await _daemonClient.AcquireTokenForClient(new string[] { "https://graph.microsoft.com/.default" }).ExecuteAsync();
+				authResult = await _daemonClient.AcquireTokenForClient(new string[] { MSGraphScope }).ExecuteAsync();
 				CurrentAppToken = authResult.AccessToken;
 			}
 			catch (Exception ex)
@@ -219,8 +219,7 @@ namespace GarreNex.AzureAPI.Identity
 		private X509Certificate2 getCert(string fileCertName, string password)
 		{
 			//https://stackoverflow.com/questions/46746136/using-pfx-certificate-in-azure-web-app
-			Assembly thisExe;
-			thisExe = System.Reflection.Assembly.GetExecutingAssembly();
+			Assembly thisExe = Assembly.GetExecutingAssembly();
 			// Matching by suffix ignores the namespace prefix of the resource name. Single throws
 			// when zero or several resources match.
 			string fileName = thisExe.GetManifestResourceNames().Single(str => str.EndsWith(fileCertName));
