@@ -37,7 +37,6 @@ namespace GarreNex.Services
                     throw new GarreNexException("Could not pop history stack");
                 }
                 view.Dispose();
-                view = null;
             }
 
             LoggingManager.log.Info("------------item in stack after back navi-------");

@@ -41,7 +41,7 @@ namespace GarreNex.Store
         {
             await Task.Delay(duetime);
             this.settingStore = settingStore;
-            await scheduleTaskAppToken();
+            await scheduleTaskFetchDefaultDir();
         }
         #endregion
 
@@ -49,7 +49,7 @@ namespace GarreNex.Store
         private IServiceProvider _serviceProvider;
         private InternetAvailability _internetAvailability;
         private SettingStore settingStore;
-        private CancellableTask _cancellableTasks;
+        private CancellableTask _cancellableTask;
 
         /// <summary>
         /// A null, start or error status opens the NoDirDefault alert. Any other value, such as
@@ -65,12 +65,12 @@ namespace GarreNex.Store
             StrongReferenceMessenger.Default.Send(new AlertMessage(new AlertMessage.AlertMessageCloseResult(AlertMessage.AlertCloseType.FinishDirDefault)));
         }
 
-        private async Task scheduleTaskAppToken()
+        private async Task scheduleTaskFetchDefaultDir()
         {
             // The new task is built before the old one is cancelled.
-            var cancellableTask = new CancellableTask(updatDefaultDirContacts, "FetchingDefaultDir");
+            var cancellableTask = new CancellableTask(updateDefaultDirContacts, "FetchingDefaultDir");
             cancelExistingTask();
-            _cancellableTasks = cancellableTask;
+            _cancellableTask = cancellableTask;
             await cancellableTask.runTaskAsync(TimeSpan.FromMilliseconds(200));
         }
 
@@ -78,14 +78,14 @@ namespace GarreNex.Store
         {
             // Clearing the status to null raises the NoDirDefault alert.
             CurrentFetchingStatus = null;
-            if (_cancellableTasks is not null)
+            if (_cancellableTask is not null)
             {
-                _cancellableTasks.Cancel();
-                _cancellableTasks = null;
+                _cancellableTask.Cancel();
+                _cancellableTask = null;
             }
         }
 
-        private async Task updatDefaultDirContacts(System.Threading.CancellationToken token)
+        private async Task updateDefaultDirContacts(System.Threading.CancellationToken token)
         {
             // The loop runs until cancelled. After a success it waits 86400 s (one day) before
             // fetching again. A null list or a GarreNexException retries after 5 s. A cancelled
@@ -132,15 +132,15 @@ namespace GarreNex.Store
             }
             else if (settingStore.AppSettings.DirectoryLookupConnectionEnum == DirectorySourceEnum.Teams)
             {
-                var appIdentitiy = _serviceProvider.GetService<AppIdentity>();
+                var appIdentity = _serviceProvider.GetService<AppIdentity>();
                 // A non-empty scope limits the lookup to that group's members.
                 if (!string.IsNullOrEmpty(settingStore.AppSettings.GarreNexSearchScope))
                 {
-                    contactSource = await GraphApiHelper.ListUsersOfADGroup(appIdentitiy.CurrentAppToken, settingStore.AppSettings.GarreNexSearchScope).ConfigureAwait(false);
+                    contactSource = await GraphApiHelper.ListUsersOfADGroup(appIdentity.CurrentAppToken, settingStore.AppSettings.GarreNexSearchScope).ConfigureAwait(false);
                 }
                 else
                 {
-                    contactSource = await GraphApiHelper.ListUsers(appIdentitiy.CurrentAppToken).ConfigureAwait(false);
+                    contactSource = await GraphApiHelper.ListUsers(appIdentity.CurrentAppToken).ConfigureAwait(false);
                 }
 
                 if (contactSource is not null)

@@ -18,7 +18,7 @@ namespace GarreNex.Store
     /// </summary>
     public class SettingStore
     {
-        string ssc = "SETTINGS_ENCRYPTION_KEY_PLACEHOLDER";
+        string settingsSecret = "SETTINGS_ENCRYPTION_KEY_PLACEHOLDER";
         private AppSettings _appSettings;
         public AppSettings AppSettings => _appSettings;
 
@@ -118,7 +118,7 @@ namespace GarreNex.Store
             {
                 if (!openrelay.webservice.url.StartsWith(DataValues.prefixEncryptedOutput))
                 {
-                    openrelay.webservice.url = Crypto.EncryptStringAES(openrelay.webservice.url, ssc, DataValues.prefixEncryptedOutput);
+                    openrelay.webservice.url = Crypto.EncryptStringAES(openrelay.webservice.url, settingsSecret, DataValues.prefixEncryptedOutput);
                 }
             }
             try
@@ -128,7 +128,7 @@ namespace GarreNex.Store
                 File.Delete(DataValues.SettingsFilePath);
                 XMLManagement<AppSettings>.SaveToXML(DataValues.SettingsFilePath, appSettings);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
                 FileAttributes attrs = File.GetAttributes(DataValues.SettingsFilePath);
                 if ((attrs & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
@@ -141,7 +141,7 @@ namespace GarreNex.Store
                 }
                 else
                 {
-                    throw new GarreNexException("Could not save new encrypted setting file", ex1);
+                    throw new GarreNexException("Could not save new encrypted setting file", ex);
                 }
             }
         }
@@ -195,7 +195,7 @@ namespace GarreNex.Store
 
                 if (openrelay.webservice.url.StartsWith(DataValues.prefixEncryptedOutput))
                 {
-                    openrelay.webservice.url = Crypto.DecryptStringAES(openrelay.webservice.url, ssc, DataValues.prefixEncryptedOutput);
+                    openrelay.webservice.url = Crypto.DecryptStringAES(openrelay.webservice.url, settingsSecret, DataValues.prefixEncryptedOutput);
                 }
                 else
                 {

@@ -18,7 +18,7 @@ namespace GarreNex.Utils
         public static OnScreenKeyboard Instance => lazy.Value;
 
         // 這裡存後台 Process
-        private Process tabTipProcess;
+        private Process oskProcess;
 
         private OSKKeyboard settingOSKKeyboard;
         /// <summary>
@@ -27,14 +27,14 @@ namespace GarreNex.Utils
         private string regPath;
         private OnScreenKeyboard() { }
 
-        private void StartTabTip()
+        private void StartOsk()
         {
             // Windows' own keyboard: there is none elsewhere.
             if (!OperatingSystem.IsWindows())
                 return;
             // Only one process is started. Repeated Show calls do nothing while it runs, until
             // Close clears the field or the user closes the keyboard.
-            if (tabTipProcess != null && !tabTipProcess.HasExited)
+            if (oskProcess != null && !oskProcess.HasExited)
             {
                 return;
             }
@@ -46,21 +46,21 @@ namespace GarreNex.Utils
                 UseShellExecute = true
             };
 
-            tabTipProcess = Process.Start(start);
+            oskProcess = Process.Start(start);
         }
 
         public void Show()
         {
-            StartTabTip();
+            StartOsk();
         }
 
         public void Close()
         {
-            if (tabTipProcess != null)
+            if (oskProcess != null)
             {
-                tabTipProcess.Kill(); // 關閉後台 TabTip
+                oskProcess.Kill(); // 關閉後台 osk
                 // Clearing the field lets the next Show launch a new process.
-                tabTipProcess = null;
+                oskProcess = null;
             }
         }
 

@@ -132,7 +132,7 @@ namespace GarreNex.ViewModels
             {
                 RegistrationFields = new List<RegistrationField>();
 
-                var fieldToCheckin = new RegistrationField()
+                var firstNameField = new RegistrationField()
                 {
                     name = "FirstName",
                     Label = "FirstName",
@@ -141,7 +141,7 @@ namespace GarreNex.ViewModels
                     FieldValue = null,
                     IsFieldTextboxEnabled = false
                 };
-                var fieldToCheckout = new RegistrationField()
+                var lastNameField = new RegistrationField()
                 {
                     name = "LastName",
                     Label = "LastName",
@@ -178,8 +178,8 @@ namespace GarreNex.ViewModels
                     IsFieldTextboxEnabled = false
                 };
 
-                RegistrationFields.Add(fieldToCheckin);
-                RegistrationFields.Add(fieldToCheckout);
+                RegistrationFields.Add(firstNameField);
+                RegistrationFields.Add(lastNameField);
                 RegistrationFields.Add(companyField);
                 RegistrationFields.Add(emailField);
                 RegistrationFields.Add(personToInformField);
@@ -246,10 +246,10 @@ namespace GarreNex.ViewModels
             // opened when there are matches.
             FilterGraphPreRegVisitors?.Clear();
             // A missing or non-string argument is treated as empty input.
-            var TextInput = args.Length > 0 && args[0] is string ? (string)args[0] : string.Empty;
+            var textInput = args.Length > 0 && args[0] is string text ? text : string.Empty;
 
             IEnumerable<GraphItem> searchRes;
-            if (string.IsNullOrEmpty(TextInput) || string.IsNullOrWhiteSpace(TextInput))
+            if (string.IsNullOrEmpty(textInput) || string.IsNullOrWhiteSpace(textInput))
             {
                 searchRes = null;
             }
@@ -259,13 +259,13 @@ namespace GarreNex.ViewModels
                 // Empty fields are skipped rather than matched.
                 searchRes = _fetchGraphPreRegVisitors.Where(x =>
                     (!string.IsNullOrEmpty(x.fields.Email)
-                     && x.fields.Email.Contains(TextInput, StringComparison.InvariantCultureIgnoreCase))
+                     && x.fields.Email.Contains(textInput, StringComparison.InvariantCultureIgnoreCase))
                     || (!string.IsNullOrEmpty(x.fields.FirstName)
-                        && x.fields.FirstName.Contains(TextInput, StringComparison.InvariantCultureIgnoreCase))
+                        && x.fields.FirstName.Contains(textInput, StringComparison.InvariantCultureIgnoreCase))
                     || (!string.IsNullOrEmpty(x.fields.LastName)
-                        && x.fields.LastName.Contains(TextInput, StringComparison.InvariantCultureIgnoreCase))
+                        && x.fields.LastName.Contains(textInput, StringComparison.InvariantCultureIgnoreCase))
                     || (!string.IsNullOrEmpty(x.fields.Company)
-                        && x.fields.Company.Contains(TextInput, StringComparison.InvariantCultureIgnoreCase)));
+                        && x.fields.Company.Contains(textInput, StringComparison.InvariantCultureIgnoreCase)));
 
                 if (searchRes.Any())
                 {

@@ -76,20 +76,20 @@ namespace GarreNex.AzureAPI.ACS
         private string _opendoorCommandReminderText;
         private bool _isCallNoChatPermission;
         
-        public CallChatManager(List<OpenRelay> OpenRelays, DelegateIdentity delagateIdentity, string loginAccount, string acsConnectionString, string licenseKey, string exchangeTokenRestUrl,
-            AzureApi.GraphChatSubscriptionPayload graphChatSubscriptionPayload, string ChatSubscriptionSearchFilter, MessageChannel messageChannel, string locationDescription, bool isCallNoChatPermission)
+        public CallChatManager(List<OpenRelay> openRelays, DelegateIdentity delegateIdentity, string loginAccount, string acsConnectionString, string licenseKey, string exchangeTokenRestUrl,
+            AzureApi.GraphChatSubscriptionPayload graphChatSubscriptionPayload, string chatSubscriptionSearchFilter, MessageChannel messageChannel, string locationDescription, bool isCallNoChatPermission)
         {
             _cancellableTasks = new List<CancellableTask>();
             _locationDescription = locationDescription;
-            _openRelays = OpenRelays;
+            _openRelays = openRelays;
             _loginAccount = loginAccount;
-            _delegateIdentity = delagateIdentity;
+            _delegateIdentity = delegateIdentity;
             _acsConnectionString = acsConnectionString;
             _licenseKey = licenseKey;
             _isCallNoChatPermission = isCallNoChatPermission;
             _graphChatSubscriptionPayload = graphChatSubscriptionPayload;
             _exchangeTokenRestUrl = exchangeTokenRestUrl;
-            _chatSubscriptionSearchFilter = ChatSubscriptionSearchFilter;
+            _chatSubscriptionSearchFilter = chatSubscriptionSearchFilter;
 
             if (messageChannel != null)
             {

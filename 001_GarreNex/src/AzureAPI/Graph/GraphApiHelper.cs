@@ -255,7 +255,7 @@ namespace GarreNex.AzureAPI.Graph
         /// </summary>
         public static async Task<bool> sendGraphMessageAsync(string token, string userIdFrom, string userIDTo, string message)
         {
-            var paylaod = new GraphChat();
+            var payload = new GraphChat();
             GraphChatMember member1 = new GraphChatMember() {
                 roles = ["owner"],
                 user = "https://graph.microsoft.com/v1.0/users('" + userIdFrom + "')",
@@ -267,10 +267,10 @@ namespace GarreNex.AzureAPI.Graph
                 odatatype = "#microsoft.graph.aadUserConversationMember"
             };
 
-            paylaod.chatType = "oneOnOne";
-            paylaod.members = [member1, member2];
+            payload.chatType = "oneOnOne";
+            payload.members = [member1, member2];
 
-            var jsonChatObj = JsonConvert.SerializeObject(paylaod,
+            var jsonChatObj = JsonConvert.SerializeObject(payload,
                                       Formatting.None,
                                       new JsonSerializerSettings
                                       {
@@ -379,11 +379,7 @@ namespace GarreNex.AzureAPI.Graph
         /// </summary>
         public static async Task<bool> RegisterSharepointList(string token, List<RegistrationField> registrationFields, string siteSpName, string listSpName, bool isPreRegisteredNeeded = false, string preRegListSpName = null)
         {
-            #region cache graph ID
-            var _sGraphSite = _graphSiteSp;
-            #endregion
-
-            GraphItem debugRegisterObj = new GraphItem
+            GraphItem registerItem = new GraphItem
             {
                 fields = new Fields
                 {
@@ -392,22 +388,22 @@ namespace GarreNex.AzureAPI.Graph
             };
 
             // A JObject lets columns whose names are only known at run time be added to the item.
-            var RegisterObj = JObject.FromObject(debugRegisterObj);
+            var registerObj = JObject.FromObject(registerItem);
             foreach (var field in registrationFields)
             {
                 if(field.TypeEnum == RegistrationFieldTypeEnum.Textbox 
                     || field.TypeEnum == RegistrationFieldTypeEnum.Email
                     || field.TypeEnum == RegistrationFieldTypeEnum.DirLookup)
                 {
-                    RegisterObj["fields"][field.name] = field.FieldValue;
+                    registerObj["fields"][field.name] = field.FieldValue;
 
                 }
                 else if (field.TypeEnum == RegistrationFieldTypeEnum.Document)
                 {
-                    RegisterObj["fields"][field.name] = field.IsNDAAccepted ? "accept" : "not accepted";
+                    registerObj["fields"][field.name] = field.IsNDAAccepted ? "accept" : "not accepted";
                 }
             }
-            var visitorObj = JsonConvert.SerializeObject(RegisterObj, Formatting.None,
+            var visitorObj = JsonConvert.SerializeObject(registerObj, Formatting.None,
                                                                         new JsonSerializerSettings
                                                                         {
                                                                             NullValueHandling = NullValueHandling.Ignore
@@ -416,7 +412,7 @@ namespace GarreNex.AzureAPI.Graph
             #region cache graph ID
             var listID = _graphListSp.value[0].id;
             #endregion
-            var registerListRes = await ApiHelper.MakePostRequestAsync<string>(token, graphAPIEndpoint + "sites/" + _sGraphSite.id + "/lists/" + listID + "/items", visitorObj).ConfigureAwait(false);
+            var registerListRes = await ApiHelper.MakePostRequestAsync<string>(token, graphAPIEndpoint + "sites/" + _graphSiteSp.id + "/lists/" + listID + "/items", visitorObj).ConfigureAwait(false);
             if (registerListRes == null)
             {
                 LoggingManager.log.Error("Could not register new visitor. Return null from POST");
@@ -433,22 +429,22 @@ namespace GarreNex.AzureAPI.Graph
         /// </summary>
         private static async Task<bool> setGraphStaticIDAsync(String token, String siteSpName, String listSpName, bool isPreRegListNeeded = false, string preRegListSpName = null, bool preRegListWithoutRegistration = false)
         {
-            var _sGraphGroup = await ApiHelper.MakeGetRequestAsync<GraphGroup>(token, graphAPIEndpoint + "groups?$filter=displayName eq '" + siteSpName?.Replace("'", "''") + "'").ConfigureAwait(false);
-            if (_sGraphGroup == null || _sGraphGroup.value == null || _sGraphGroup.value?.Count == 0)
+            var graphGroup = await ApiHelper.MakeGetRequestAsync<GraphGroup>(token, graphAPIEndpoint + "groups?$filter=displayName eq '" + siteSpName?.Replace("'", "''") + "'").ConfigureAwait(false);
+            if (graphGroup == null || graphGroup.value == null || graphGroup.value?.Count == 0)
             {
                 LoggingManager.log.Error("No " + siteSpName + " Group");
                 return false;
             }
 
-            var groupID = _sGraphGroup.value[0].id;
-            var _sGraphSite = await ApiHelper.MakeGetRequestAsync<GraphSite>(token, graphAPIEndpoint + "groups/" + groupID + "/sites/root").ConfigureAwait(false);
-            if (_sGraphSite == null)
+            var groupID = graphGroup.value[0].id;
+            var graphSite = await ApiHelper.MakeGetRequestAsync<GraphSite>(token, graphAPIEndpoint + "groups/" + groupID + "/sites/root").ConfigureAwait(false);
+            if (graphSite == null)
             {
                 LoggingManager.log.Error("No root site of " + siteSpName + " Group");
                 return false;
             }
 
-            var siteID = _sGraphSite.id;
+            var siteID = graphSite.id;
             if (preRegListWithoutRegistration == false)
             {
                 var getGraphListRetVal = await ApiHelper.MakeGetRequestAsync<GraphList>(token, $"{graphAPIEndpoint}groups/{groupID}/sites/{siteID}/lists?$filter=displayName eq '{listSpName?.Replace("'", "''")}'").ConfigureAwait(false);
@@ -461,8 +457,8 @@ namespace GarreNex.AzureAPI.Graph
             }
 
             #region cache graph ID
-            _graphGroupSp = _sGraphGroup;
-            _graphSiteSp = _sGraphSite;
+            _graphGroupSp = graphGroup;
+            _graphSiteSp = graphSite;
             #endregion
 
             if (!isPreRegListNeeded)
@@ -519,9 +515,9 @@ namespace GarreNex.AzureAPI.Graph
         public static async Task<List<GraphItem>> GetPreRegisteredData(string token, string siteSpName, string preRegListSpName)
         {
           
-            var groupID = _graphSiteSp.id;
+            var siteID = _graphSiteSp.id;
             var preListID = _graphPreListSp.value[0].id;
-            var permUrl = $"{graphAPIEndpoint}sites/{groupID}/lists/{preListID}/"
+            var permUrl = $"{graphAPIEndpoint}sites/{siteID}/lists/{preListID}/"
                             + "items?&expand=fields(select=id,FirstName,LastName,Company,Email,PersonToInformAboutVisit,AppointmentDateTime)"
                             + "&filter=fields/AppointmentDateTime ge '" + DateTime.Now.AddDays(-2).ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "'";
             // This Prefer value lets SharePoint filter on columns that are not indexed. Such
@@ -556,9 +552,9 @@ namespace GarreNex.AzureAPI.Graph
         {
             await GetGraphStaticID(token, siteSpName, listSpName, isPreRegisteredNeeded, preRegListSpName);
 
-            var groupID = _graphSiteSp.id;
+            var siteID = _graphSiteSp.id;
             var listID = _graphListSp.value[0].id;
-            var permUrl = $"{graphAPIEndpoint}sites/{groupID}/lists/{listID}/"
+            var permUrl = $"{graphAPIEndpoint}sites/{siteID}/lists/{listID}/"
                             + "items?&expand=fields(select=ID,FirstName,LastName,Email,CheckInDatetime,CheckOutDateTime)"
                             + "&filter=fields/CheckOutDateTime eq null and fields/CheckInDateTime ge '" + DateTime.Now.AddDays(-1).ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "'";
             var graphItems = await ApiHelper.MakeGetRequestAsync<GraphItems>(token, permUrl, false, new Dictionary<string, string>
@@ -604,11 +600,10 @@ namespace GarreNex.AzureAPI.Graph
                                                             NullValueHandling = NullValueHandling.Ignore
                                                         });
 
-            var _sGraphSite = _graphSiteSp;
             var listID = _graphListSp.value[0].id;
             // A PATCH on the fields resource updates only the columns present in the body. Every
             // other non-null property of the passed Fields object is written back as well.
-            var registerListRes = await ApiHelper.MakePatchRequestAsync<string>(token, $"{graphAPIEndpoint}sites/{_sGraphSite.id}/lists/{listID}/items/{checkoutId}/fields", visitorObj).ConfigureAwait(false);
+            var registerListRes = await ApiHelper.MakePatchRequestAsync<string>(token, $"{graphAPIEndpoint}sites/{_graphSiteSp.id}/lists/{listID}/items/{checkoutId}/fields", visitorObj).ConfigureAwait(false);
             if (registerListRes == null)
             {
                 LoggingManager.log.Error("Could not checkout visitor. Return null from PUT");

@@ -30,7 +30,7 @@ namespace GarreNex.AzureAPI.Identity
 
 		private InternetAvailability _internetAvailability;
 
-		private CancellableTask _cancellableTasks;
+		private CancellableTask _cancellableTask;
 
 		[ObservableProperty]
 		private string _currentAppToken;
@@ -62,7 +62,7 @@ namespace GarreNex.AzureAPI.Identity
 			// cancelExistingTask raises the NoAppToken alert until the next fetch succeeds.
 			CancellableTask cancellableTask = new CancellableTask(this.updateAppToken, "AppToken");
 			cancelExistingTask();
-			this._cancellableTasks = cancellableTask;
+			this._cancellableTask = cancellableTask;
 
 			//schedule
 			await cancellableTask.runTaskAsync(TimeSpan.FromMilliseconds(200));
@@ -71,10 +71,10 @@ namespace GarreNex.AzureAPI.Identity
 		private void cancelExistingTask()
 		{
 			CurrentAppToken = null;
-			if(_cancellableTasks != null)
+			if(_cancellableTask != null)
 			{
-				_cancellableTasks.Cancel();
-				_cancellableTasks = null;
+				_cancellableTask.Cancel();
+				_cancellableTask = null;
 			}
 		}
 

@@ -22,12 +22,12 @@ namespace GarreNex.AzureAPI.Identity
                "https://auth.msft.communication.azure.com/Teams.ManageChats"
            };
 
-        private string[] acsScopesWithoutChat = new string[1] {
+        private string[] acsScopesWithoutChat = new string[] {
                "https://auth.msft.communication.azure.com/Teams.ManageCalls"
            };
         private string[] acsScopes; 
 
-        private string[] graphscopes = new string[3]
+        private string[] graphscopes = new string[]
         {
             "https://graph.microsoft.com/Chat.Create", 
             "https://graph.microsoft.com/Chat.Read", 
@@ -82,12 +82,11 @@ namespace GarreNex.AzureAPI.Identity
 
         private async Task<AuthenticationResult> getDelegatedTokenAsync(string[] scopes, bool isTeamAcsScope)
         {
-            AuthenticationResult _authResult = null;
-            IPublicClientApplication app = _publicClient;
+            AuthenticationResult authResult = null;
             // Only the first cached account is considered. If it is not the configured one
             // (case-insensitive), it is removed so its token is never used. The null account then
             // fails silent acquisition and forces the prompt.
-            IAccount firstAccount = (await app.GetAccountsAsync()).FirstOrDefault();
+            IAccount firstAccount = (await _publicClient.GetAccountsAsync()).FirstOrDefault();
             if (firstAccount != null && firstAccount.Username.ToLower() != _loginAccount.ToLower())
             {
                 await signOutAsync();
@@ -97,7 +96,7 @@ namespace GarreNex.AzureAPI.Identity
 
             try
             {
-                _authResult = await app.AcquireTokenSilent(scopes, firstAccount).ExecuteAsync();
+                authResult = await _publicClient.AcquireTokenSilent(scopes, firstAccount).ExecuteAsync();
             }
             catch (MsalUiRequiredException ex)
             {
@@ -108,7 +107,7 @@ namespace GarreNex.AzureAPI.Identity
                 {
                     if (_isTeamsACSScopeWithoutChat)
                     {
-                        _authResult = await app.AcquireTokenInteractive(acsScopes)
+                        authResult = await _publicClient.AcquireTokenInteractive(acsScopes)
                                        .WithAccount(firstAccount)
                                        .WithPrompt(Prompt.SelectAccount)
                                        .ExecuteAsync();
@@ -117,8 +116,8 @@ namespace GarreNex.AzureAPI.Identity
                     {
                         // Consents to both scope sets in one prompt, so the later silent call for
                         // the other set needs no second sign-in.
-                        _authResult = ((!isTeamAcsScope) ? (await app.AcquireTokenInteractive(graphscopes).WithExtraScopesToConsent(acsScopes).WithAccount(firstAccount).WithPrompt(Prompt.SelectAccount)
-                            .ExecuteAsync()) : (await app.AcquireTokenInteractive(acsScopes).WithExtraScopesToConsent(graphscopes).WithAccount(firstAccount).WithPrompt(Prompt.SelectAccount)
+                        authResult = ((!isTeamAcsScope) ? (await _publicClient.AcquireTokenInteractive(graphscopes).WithExtraScopesToConsent(acsScopes).WithAccount(firstAccount).WithPrompt(Prompt.SelectAccount)
+                            .ExecuteAsync()) : (await _publicClient.AcquireTokenInteractive(acsScopes).WithExtraScopesToConsent(graphscopes).WithAccount(firstAccount).WithPrompt(Prompt.SelectAccount)
                             .ExecuteAsync()));
                     }
                 }
@@ -134,13 +133,13 @@ namespace GarreNex.AzureAPI.Identity
                 throw new GarreNexException("Error Acquiring Token Silently: " + ex3.Message);
             }
              
-            if (_authResult != null)
+            if (authResult != null)
             {
-                LoggingManager.log.Info($"Login successfully: {_authResult.Account.Username}, expired on {_authResult.ExpiresOn.DateTime.ToLocalTime()}, on UTC {_authResult.ExpiresOn}, scope: {(isTeamAcsScope ? "teams" : "graph")}");
+                LoggingManager.log.Info($"Login successfully: {authResult.Account.Username}, expired on {authResult.ExpiresOn.DateTime.ToLocalTime()}, on UTC {authResult.ExpiresOn}, scope: {(isTeamAcsScope ? "teams" : "graph")}");
 
                 // The prompt lets the user pick any account. A mismatch throws here, and the next
                 // call removes that account from the cache.
-                return (_authResult.Account.Username.ToLower().Equals(_loginAccount.ToLower())) ? _authResult : throw new GarreNexException($"Login account({_authResult.Account.Username}) is different from setting file({_loginAccount})");
+                return (authResult.Account.Username.ToLower().Equals(_loginAccount.ToLower())) ? authResult : throw new GarreNexException($"Login account({authResult.Account.Username}) is different from setting file({_loginAccount})");
             }
             throw new GarreNexException("AuthenticationResult Object is null.");
         }
