@@ -54,10 +54,7 @@ public sealed partial class RootPage : Page, IDisposable
         {
             FnHelpers.invokeIfNecessary(() =>
             {
-                // Throws InvalidCastException if the message value is not an
-                // IDirLookupAlertViewModel.
-                var dirLookupAlertData = (IDirLookupAlertViewModel)handler.Value;
-                showDirLookupFlyout(dirLookupAlertData);
+                showDirLookupFlyout(handler.Value);
             });
         });
         
@@ -104,7 +101,7 @@ public sealed partial class RootPage : Page, IDisposable
         {
             // The copy lets search filtering replace ShownContacts without touching
             // DefaultDirContacts.
-            this.ViewModel.ShownContacts = new List<VideoContact>(this.ViewModel.DefaultDirContacts);;
+            this.ViewModel.ShownContacts = new List<VideoContact>(this.ViewModel.DefaultDirContacts);
             this.dirLookupControl.SearchText = string.Empty;
             this.flyoutDirLookup.ShowAt(this.grdRootPage);
 

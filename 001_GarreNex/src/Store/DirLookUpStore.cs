@@ -103,7 +103,7 @@ namespace GarreNex.Store
                     {
                         DefaultDirContacts = defaultDir;
                         CurrentFetchingStatus = "done";
-                        LoggingManager.log.Info(message: "Fetch Default Directory Lookup Successfully.");
+                        LoggingManager.log.Info("Fetch Default Directory Lookup Successfully.");
                         await Task.Delay(TimeSpan.FromSeconds(86400), token).ConfigureAwait(false);
                     }
                     else

@@ -83,7 +83,7 @@ namespace GarreNex.ViewModels
             _navigationStore.DirLookUpFlyoutOpenExecuted += OnDirLookUpFlyoutOpenExecuted;
             // The settings watcher is only constructed here. It starts watching after start-up
             // succeeds.
-            fwSetting = new FileWatcher("settings.xml", false);
+            fwSetting = new FileWatcher(DataValues.SettingsFileName, false);
             _serviceProvider = serviceProvider;
             StrongReferenceMessenger.Default.Register<string, string>(this, "callwebservice", (r, m) =>
             {

@@ -105,7 +105,7 @@ namespace GarreNex.AzureAPI.Identity
 				CurrentAppToken = DataValues.startFetching;
 				try
 				{
-					await getTokenForGraphAsync().ConfigureAwait(continueOnCapturedContext: false);
+					await getTokenForGraphAsync().ConfigureAwait(false);
 					LoggingManager.log.Info($"Fetch Application token succesfully, expired on {authResult.ExpiresOn.DateTime.ToLocalTime()}, on UTC {authResult.ExpiresOn}");
 
 					// Sleeps until expiry and then fetches again; rounding up avoids waking just
@@ -114,7 +114,7 @@ namespace GarreNex.AzureAPI.Identity
 					double sec = Math.Ceiling(authResult.ExpiresOn.Subtract(DateTimeOffset.Now).TotalSeconds);
 					if (sec > 0)
 					{
-						await Task.Delay(TimeSpan.FromSeconds(sec), token).ConfigureAwait(continueOnCapturedContext: false);
+						await Task.Delay(TimeSpan.FromSeconds(sec), token).ConfigureAwait(false);
 					}
 
 				}
@@ -124,7 +124,7 @@ namespace GarreNex.AzureAPI.Identity
 					LoggingManager.log.Error(ex.ToString());
 					// Retries every second while fetching fails. Cancelling the token ends the
 					// delay with TaskCanceledException, which leaves the loop.
-					await Task.Delay(TimeSpan.FromSeconds(1), token).ConfigureAwait(continueOnCapturedContext: false);
+					await Task.Delay(TimeSpan.FromSeconds(1), token).ConfigureAwait(false);
 				}			
 			}
 		}

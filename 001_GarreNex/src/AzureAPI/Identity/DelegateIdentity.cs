@@ -65,7 +65,7 @@ namespace GarreNex.AzureAPI.Identity
             {
                 // Reuses the cached result unless it is missing or has under 2 s left. ACS and
                 // Graph results are tracked separately.
-                if (authResultAcsScope == null || authResultAcsScope.ExpiresOn.Subtract(System.DateTimeOffset.UtcNow).TotalSeconds < 2)
+                if (authResultAcsScope == null || authResultAcsScope.ExpiresOn.Subtract(DateTimeOffset.UtcNow).TotalSeconds < 2)
                 {
                     authResultAcsScope = await getDelegatedTokenAsync(acsScopes, isTeamAcsScope);
                 }
@@ -73,7 +73,7 @@ namespace GarreNex.AzureAPI.Identity
             }
             else
             {
-                if (authResultGraphScope == null || authResultGraphScope.ExpiresOn.Subtract(System.DateTimeOffset.UtcNow).TotalSeconds < 2)
+                if (authResultGraphScope == null || authResultGraphScope.ExpiresOn.Subtract(DateTimeOffset.UtcNow).TotalSeconds < 2)
                 {
                     authResultGraphScope = await getDelegatedTokenAsync(graphscopes, isTeamAcsScope);
                 }
@@ -146,14 +146,14 @@ namespace GarreNex.AzureAPI.Identity
 
         private async Task signOutAsync()
         {
-            IEnumerable<IAccount> accounts = await this._publicClient.GetAccountsAsync().ConfigureAwait(continueOnCapturedContext: false);
+            IEnumerable<IAccount> accounts = await this._publicClient.GetAccountsAsync().ConfigureAwait(false);
             if (accounts.Any())
             {
                 try
                 {
                     // Removes only the first account, matching the single-account check in
                     // getDelegatedTokenAsync.
-                    await this._publicClient.RemoveAsync(accounts.FirstOrDefault()).ConfigureAwait(continueOnCapturedContext: false);
+                    await this._publicClient.RemoveAsync(accounts.FirstOrDefault()).ConfigureAwait(false);
                 }
                 catch (MsalException ex)
                 {
