@@ -43,11 +43,11 @@ namespace GarreNex.Models
         /// properties.
         /// </summary>
         [XmlIgnore][ObservableProperty] private double _bgTintHeight;
-        [XmlIgnore][ObservableProperty] public double _bgTintWidth;
-        [XmlIgnore][ObservableProperty] public double _bgTintCanvasLeft;
-        [XmlIgnore][ObservableProperty] public double _bgTintCanvasTop;
-        [XmlIgnore][ObservableProperty] public double _borderHeight;
-        [XmlIgnore][ObservableProperty] public double _borderWidth;
+        [XmlIgnore][ObservableProperty] private double _bgTintWidth;
+        [XmlIgnore][ObservableProperty] private double _bgTintCanvasLeft;
+        [XmlIgnore][ObservableProperty] private double _bgTintCanvasTop;
+        [XmlIgnore][ObservableProperty] private double _borderHeight;
+        [XmlIgnore][ObservableProperty] private double _borderWidth;
 
         /// <summary>
         /// Only the three XML values are copied, so tint and border sizes start at zero in the
