@@ -31,8 +31,8 @@ namespace GarreNex.Printer
         public bool HasPrinterConnected() {
             return FindConnectedPrinter();
         }
-        public void init(string LabelType) {
-            labelType = LabelType;
+        public void init(string labelType) {
+            this.labelType = labelType;
             LoadLabel();
             LoadLabelObjects();
         }
@@ -80,7 +80,7 @@ namespace GarreNex.Printer
             }
             // Layout files are read from the DymoLabels folder beside the executable, not from the
             // working directory.
-            string path = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DymoLabels"), labelFile);
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DymoLabels", labelFile);
             _label.LoadLabelFromFilePath(path);
         }
 

@@ -4,10 +4,6 @@ namespace GarreNex.Printer
 {
     class LoggingManager
     {
-        public LoggingManager()
-        {
-        }
-
         /// <summary>
         /// Every class shares this one static logger, whatever its name.
         /// </summary>
