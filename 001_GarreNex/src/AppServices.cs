@@ -43,7 +43,7 @@ public partial class App : Application
         }
         services.AddSingleton(sp => new DelegateIdentity(
             PublicClientApplicationBuilder
-                .Create(settings.IsCallNoChatPermission ? DataValues.cliendID_Delegate_ACSCall_NoChat : DataValues.cliendID_Delegate_ACSCall_Chat)
+                .Create(settings.IsCallNoChatPermission ? DataValues.clientID_Delegate_ACSCall_NoChat : DataValues.clientID_Delegate_ACSCall_Chat)
                 .WithAuthority(AzureCloudInstance.AzurePublic, string.IsNullOrEmpty(settings.tenant) ? "organizations" : settings.tenant)
                 .WithRedirectUri("http://localhost")
                 .Build(),

@@ -36,14 +36,14 @@ namespace GarreNex.Utils
         /// </summary>
         public static readonly short mqttPort = short.TryParse(Environment.GetEnvironmentVariable("GARRENEX_MQTT_PORT"), out short port) ? port : (short)8883;
 
-        public static readonly string cliendID_App_fullPerm_AllSites = "<CLIENT_ID_APP_FULLPERM_ALLSITES>";
-        public static readonly string cliendID_App_dirLookUp = "<CLIENT_ID_APP_DIRLOOKUP>";
-        public static readonly string cliendID_App_fullPerm_SiteSelected = "<CLIENT_ID_APP_FULLPERM_SITESELECTED>";
-        public static readonly string cliendID_Delegate_ACSCall_Chat = "<CLIENT_ID_DELEGATE_ACSCALL_CHAT>";
-        public static readonly string cliendID_Delegate_ACSCall_NoChat = "<CLIENT_ID_DELEGATE_ACSCALL_NOCHAT>";
-        public static readonly string cliendID_App_userLookUp = "<CLIENT_ID_APP_USERLOOKUP>";
+        public static readonly string clientID_App_fullPerm_AllSites = "<CLIENT_ID_APP_FULLPERM_ALLSITES>";
+        public static readonly string clientID_App_dirLookUp = "<CLIENT_ID_APP_DIRLOOKUP>";
+        public static readonly string clientID_App_fullPerm_SiteSelected = "<CLIENT_ID_APP_FULLPERM_SITESELECTED>";
+        public static readonly string clientID_Delegate_ACSCall_Chat = "<CLIENT_ID_DELEGATE_ACSCALL_CHAT>";
+        public static readonly string clientID_Delegate_ACSCall_NoChat = "<CLIENT_ID_DELEGATE_ACSCALL_NOCHAT>";
+        public static readonly string clientID_App_userLookUp = "<CLIENT_ID_APP_USERLOOKUP>";
 
-        public static readonly string cliendSecret_App_fullPerm_AllSites = "<CLIENT_SECRET_APP_FULLPERM_ALLSITES>";
+        public static readonly string clientSecret_App_fullPerm_AllSites = "<CLIENT_SECRET_APP_FULLPERM_ALLSITES>";
 
         public static readonly string cryptlex_productID = "<CRYPTLEX_PRODUCT_ID>";
         public static readonly string update_token_id_text = "Connecting service...";

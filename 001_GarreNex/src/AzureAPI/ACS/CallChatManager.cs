@@ -394,8 +394,8 @@ namespace GarreNex.AzureAPI.ACS
                 try
                 {
                     await _delegateIdentity.updateDelegateTokenAsync(true);
-                    var cliendID = _isCallNoChatPermission ? DataValues.cliendID_Delegate_ACSCall_NoChat : DataValues.cliendID_Delegate_ACSCall_Chat;
-                    var response = await ApiHelper.MakeGetRequestAsync<ACSTokenApiResponse>("token", $"{_exchangeTokenRestUrl}/{_licenseKey}/{cliendID}/{_delegateIdentity.authResultAcsScope.UniqueId}/{_delegateIdentity.authResultAcsScope.TenantId}/{_delegateIdentity.authResultAcsScope.AccessToken}/{_acsConnectionString}", false);
+                    var clientID = _isCallNoChatPermission ? DataValues.clientID_Delegate_ACSCall_NoChat : DataValues.clientID_Delegate_ACSCall_Chat;
+                    var response = await ApiHelper.MakeGetRequestAsync<ACSTokenApiResponse>("token", $"{_exchangeTokenRestUrl}/{_licenseKey}/{clientID}/{_delegateIdentity.authResultAcsScope.UniqueId}/{_delegateIdentity.authResultAcsScope.TenantId}/{_delegateIdentity.authResultAcsScope.AccessToken}/{_acsConnectionString}", false);
 
                     if (response == null)
                     {

@@ -170,20 +170,20 @@ namespace GarreNex.AzureAPI.Identity
 			
 			if (_azureAppTokenTypeEnum == AzureAppTokenTypeEnum.GarreNexRegFull)
 			{
-				clientID = DataValues.cliendID_App_fullPerm_AllSites;
-				string cliendSecret = DataValues.cliendSecret_App_fullPerm_AllSites;
+				clientID = DataValues.clientID_App_fullPerm_AllSites;
+				string clientSecret = DataValues.clientSecret_App_fullPerm_AllSites;
 
 				_daemonClient = ConfidentialClientApplicationBuilder
 				   .Create(clientID)
 				   .WithAuthority(string.Format(AuthorityFormat, _tenantId), true)
-				   .WithClientSecret(cliendSecret)
+				   .WithClientSecret(clientSecret)
 				   .Build();
 
 			}
 			else if(_azureAppTokenTypeEnum == AzureAppTokenTypeEnum.GarreNexRegLimitCollection)
 			{
 				//https://learn.microsoft.com/en-us/entra/identity-platform/web-app-quickstart?pivots=devlang-dotnet
-				clientID = DataValues.cliendID_App_fullPerm_SiteSelected;
+				clientID = DataValues.clientID_App_fullPerm_SiteSelected;
 				var certificate = getCert("domain.pfx", "<certificate-password>");
 
 				_daemonClient = ConfidentialClientApplicationBuilder
@@ -194,7 +194,7 @@ namespace GarreNex.AzureAPI.Identity
 			}
 			else if(_azureAppTokenTypeEnum == AzureAppTokenTypeEnum.GarreNexLookUp_ACSUser_Directory)
 			{
-				clientID = DataValues.cliendID_App_dirLookUp;
+				clientID = DataValues.clientID_App_dirLookUp;
 				var certificate = getCert("hllookup.pfx", "<certificate-password>");
 
 				_daemonClient = ConfidentialClientApplicationBuilder
@@ -205,7 +205,7 @@ namespace GarreNex.AzureAPI.Identity
 			}
 			else if(_azureAppTokenTypeEnum == AzureAppTokenTypeEnum.GarreNexLookUp_OnlyACSUser)
 			{
-				clientID = DataValues.cliendID_App_userLookUp;
+				clientID = DataValues.clientID_App_userLookUp;
 				var certificate = getCert("hllookupacsuser.pfx", "<lookup-certificate-password>");
 
 				_daemonClient = ConfidentialClientApplicationBuilder
